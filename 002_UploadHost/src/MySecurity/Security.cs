@@ -1,0 +1,79 @@
+using System;
+using System.Text;
+using System.Security.Cryptography;
+
+namespace MySecurity
+{
+    class Security
+    {
+        private string _Key;    //8 Chars
+        private string _IV;     //8 Chars
+        public string Key
+        {
+            set { this._Key = (value.Length == 8) ? value : "KEY_HERE"; }
+        }
+        public string IV
+        {
+            set { this._IV = (value.Length == 8) ? value : "KEY_HERE"; }
+        }
+        public Security()
+        {
+            this.Key = "";
+            this.IV = "";
+        }
+        public Security(string newKey, string newIV)
+        {
+            this.Key = newKey;
+            this.IV = newIV;
+        }
+
+        public string Encrypt(string EnString)
+        {
+            byte[] mRetVal;
+            byte[] www = Encoding.ASCII.GetBytes(this._Key);
+            byte[] sss = Encoding.ASCII.GetBytes(this._IV);
+            byte[] aaa = Encoding.UTF8.GetBytes(EnString);
+            try
+            {
+                if (aaa.Length == 0)
+                    return "";
+                using (DESCryptoServiceProvider DES = new DESCryptoServiceProvider())
+                {
+                    ICryptoTransform ct = DES.CreateEncryptor(www, sss);
+                    mRetVal = ct.TransformFinalBlock(aaa, 0, aaa.Length);
+
+                    return Convert.ToBase64String(mRetVal);
+                }
+            }
+            catch (Exception ex)
+            {
+                throw ex;
+            }
+        }
+
+        public string Decrypt(string DeString)
+        {
+            byte[] mRetVal;
+            byte[] www = Encoding.ASCII.GetBytes(this._Key);
+            byte[] sss = Encoding.ASCII.GetBytes(this._IV);
+            byte[] aaa = Convert.FromBase64String(DeString);
+
+            try
+            {
+                if (aaa.Length == 0)
+                    return "";
+                using (DESCryptoServiceProvider DES = new DESCryptoServiceProvider())
+                {
+                    ICryptoTransform ct = DES.CreateDecryptor(www, sss);
+                    mRetVal = ct.TransformFinalBlock(aaa, 0, aaa.Length);
+
+                    return Encoding.UTF8.GetString(mRetVal);
+                }
+            }
+            catch (Exception ex)
+            {
+                throw ex;
+            }
+        }
+    }
+}
