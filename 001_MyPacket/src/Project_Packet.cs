@@ -220,6 +220,21 @@ namespace MyPacket
     }
 
     [Serializable]
+    public struct RequestCurrentTasks_Packet
+    {
+    }
+
+    [Serializable]
+    public struct RequestSetting_Packet
+    {
+    }
+
+    [Serializable]
+    public struct FinishAddNodes_Packet
+    {
+    }
+
+    [Serializable]
     public struct ReturnServerList_Packet
     {
         public string LocalServerName;

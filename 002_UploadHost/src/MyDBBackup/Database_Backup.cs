@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using Microsoft.SqlServer.Management.Common;
 using Microsoft.SqlServer.Management.Smo;
-using Microsoft.SqlServer.Management.Smo.Agent;
 
 namespace MyDBBackup
 {

@@ -406,7 +406,7 @@ namespace MyFTP
                 // Complete is set only when the bytes sent exactly equal the recorded total size.
                 if (content.TotalSize == content.CurrentSize)
                 {
-                    content.Status = ProgressStatus.Complete;
+                    content.Status = ProgressStatus.EM_FINISH;
                 }
                 // The item is written back, so the update sticks even if Content is a struct.
                 Program.ContentList[idx] = content;

@@ -157,16 +157,16 @@ namespace UploadHost
                         {
                             switch (readContList[i].Status)
                             {
-                                case ProgressStatus.Copying:
-                                    readContList[i].Status = ProgressStatus.Copy;
+                                case ProgressStatus.EM_COPYING:
+                                    readContList[i].Status = ProgressStatus.EM_NOTUPLOAD;
                                     break;
-                                case ProgressStatus.Compressed:
+                                case ProgressStatus.EM_COMPRESSED:
                                     break;
-                                case ProgressStatus.Compressing:
-                                    readContList[i].Status = ProgressStatus.Compress;
+                                case ProgressStatus.EM_COMPRESSING:
+                                    readContList[i].Status = ProgressStatus.EM_COPIED;
                                     break;
-                                case ProgressStatus.Uploading:
-                                    readContList[i].Status = ProgressStatus.Compressed;
+                                case ProgressStatus.EM_UPLOADING:
+                                    readContList[i].Status = ProgressStatus.EM_COMPRESSED;
                                     break;
                                 default:
                                     break;
@@ -252,7 +252,7 @@ namespace UploadHost
                         if (content == null)
                             continue;
 
-                        if (content.Status == ProgressStatus.Uploaded)
+                        if (content.Status == ProgressStatus.EM_FINISH)
                             finishCount++;
                     }
 
@@ -260,7 +260,7 @@ namespace UploadHost
 
                     if (finishCount == task.ContentList.Count)
                     {
-                        TaskList[i].Status = ProgressStatus.Uploaded;
+                        TaskList[i].Status = ProgressStatus.EM_FINISH;
                         UpdateTask(TaskList[i]);
                         string str = string.Format("Task: {0} Finish!!!", TaskList[i].TaskName);
                         Log.AddMessage(str);
@@ -288,25 +288,25 @@ namespace UploadHost
 
                     switch (task.Status)
                     {
-                        case ProgressStatus.Copy:
+                        case ProgressStatus.EM_NOTUPLOAD:
                             Log.AddMessage(string.Format("{0} Start to copy{1}", task.TaskName, "\r\n"));
                             Thread tCopy = new Thread(CopyThread);
                             tCopy.IsBackground = true;
                             tCopy.Name = task.ID.ToString();
                             tCopy.Start(task);
-                            task.Status = ProgressStatus.Copying;
+                            task.Status = ProgressStatus.EM_COPYING;
                             TaskList[i] = task;
                             break;
-                        case ProgressStatus.Compress:
+                        case ProgressStatus.EM_COPIED:
                             Log.AddMessage(string.Format("{0} Start to compress{1}", task.TaskName, "\r\n"));
                             Thread tCompress = new Thread(CompressThread);
                             tCompress.IsBackground = true;
                             tCompress.Name = task.ID.ToString();
                             tCompress.Start(task);
-                            task.Status = ProgressStatus.Compressing;
+                            task.Status = ProgressStatus.EM_COMPRESSING;
                             TaskList[i] = task;
                             break;
-                        case ProgressStatus.Compressed:
+                        case ProgressStatus.EM_COMPRESSED:
                                 
                             break;
                         default:
@@ -407,12 +407,12 @@ namespace UploadHost
 
                         try
                         {
-                            if (content.Status != ProgressStatus.Copy)
+                            if (content.Status != ProgressStatus.EM_NOTUPLOAD)
                                 continue;
 
                             switch (content.Type)
                             {
-                                case ContentType.Database:
+                                case ContentType.EM_GLOBALDB:
                                     string fileName = "";
                                     try
                                     {
@@ -422,7 +422,7 @@ namespace UploadHost
                                     }
                                     catch (Exception e)
                                     {
-                                        content.Status = ProgressStatus.BackupError;
+                                        content.Status = ProgressStatus.EM_DBBACKUP_ERROR;
                                         contentCallBack(content);
                                         Log.AddMessage(e.Message);
                                     }
@@ -430,22 +430,22 @@ namespace UploadHost
                                     {
                                         if (!Directory.Exists(content.Dest))
                                             Directory.CreateDirectory(content.Dest);
-                                        content.Status = ProgressStatus.Copying;
+                                        content.Status = ProgressStatus.EM_COPYING;
                                         contentCallBack(content);
                                         Console.WriteLine(string.Format("Copying {0}", fileName));
                                         File.Copy(fileName, Path.Combine(content.Dest, Path.GetFileName(fileName)));
                                         count ++;
-                                        content.Status = ProgressStatus.Copied;
+                                        content.Status = ProgressStatus.EM_COPIED;
                                         contentCallBack(content);
                                         Log.AddMessage(string.Format("{0} Copied {1}", taskTemp.TaskName, Path.Combine(content.Dest, Path.GetFileName(fileName))));
                                     }
                                     break;
-                                case ContentType.Binary:
+                                case ContentType.EM_BINARY:
                                     if (Directory.Exists(content.Source))
                                     {
                                         if (!Directory.Exists(content.Dest))
                                             Directory.CreateDirectory(content.Dest);
-                                        content.Status = ProgressStatus.Copying;
+                                        content.Status = ProgressStatus.EM_COPYING;
                                         contentCallBack(content);
                                         Console.WriteLine("Copying Binary");
                                         foreach (string path in Directory.GetFiles(content.Source, "*.exe"))
@@ -464,18 +464,18 @@ namespace UploadHost
                                             File.Copy(pdb, newPath, true);
                                         }
                                         count++;
-                                        content.Status = ProgressStatus.Copied;
+                                        content.Status = ProgressStatus.EM_COPIED;
                                         contentCallBack(content);
                                     }
                                     else
                                     {
                                         Log.AddMessage(string.Format("{0} doesn't exist!", content.Source));
-                                        content.Status = ProgressStatus.CopyError;
+                                        content.Status = ProgressStatus.EM_COPY_ERROR;
                                         contentCallBack(content);
                                     }
                                     break;
-                                case ContentType.Resource:
-                                    content.Status = ProgressStatus.Copying;
+                                case ContentType.EM_RESOURCE:
+                                    content.Status = ProgressStatus.EM_COPYING;
                                     contentCallBack(content);
                                     Console.WriteLine("Copying Resource");
                                     Content subContent = null;
@@ -488,31 +488,31 @@ namespace UploadHost
                                             if (subContent == null)
                                                 continue;
 
-                                            subContent.Status = ProgressStatus.Copying;
+                                            subContent.Status = ProgressStatus.EM_COPYING;
                                             contentCallBack(subContent);
 
                                             switch (subContent.Type)
                                             {
-                                                case ContentType.Data:
+                                                case ContentType.EM_DATAFDB:
                                                     CopyByFileName(subContent.Source, subContent.Dest, "data.fdb");
-                                                    subContent.Status = ProgressStatus.Copied;
+                                                    subContent.Status = ProgressStatus.EM_COPIED;
                                                     Log.AddMessage(string.Format("{0} Copied {1}", taskTemp.TaskName, subContent.Dest));
                                                     break;
-                                                case ContentType.Lua:
+                                                case ContentType.EM_LUAFDB:
                                                     CopyByFileName(subContent.Source, subContent.Dest, "LUAScript.fdb");
-                                                    subContent.Status = ProgressStatus.Copied;
+                                                    subContent.Status = ProgressStatus.EM_COPIED;
                                                     Log.AddMessage(string.Format("{0} Copied {1}", taskTemp.TaskName, subContent.Dest));
                                                     break;
-                                                case ContentType.Model:
+                                                case ContentType.EM_MODELFDB:
                                                     CopyByFileName(subContent.Source, subContent.Dest, "model.fdb");
-                                                    subContent.Status = ProgressStatus.Copied;
+                                                    subContent.Status = ProgressStatus.EM_COPIED;
                                                     Log.AddMessage(string.Format("{0} Copied {1}", taskTemp.TaskName, subContent.Dest));
                                                     break;
-                                                case ContentType.Sound:
+                                                case ContentType.EM_WDB:
                                                     if (Directory.Exists(subContent.Source))
                                                     {
                                                         CopyDirectory(subContent.Source, subContent.Dest, "*.*", true);
-                                                        subContent.Status = ProgressStatus.Copied;
+                                                        subContent.Status = ProgressStatus.EM_COPIED;
                                                         Log.AddMessage(string.Format("{0} Copied {1}", taskTemp.TaskName, subContent.Dest));
                                                     }
                                                     else
@@ -525,14 +525,14 @@ namespace UploadHost
                                                     break;
                                             }
                                             contentCallBack(subContent);
-                                            if (subContent.Status == ProgressStatus.Copied)
+                                            if (subContent.Status == ProgressStatus.EM_COPIED)
                                                 doneCount++;
                                         }
                                         catch
                                         {
-                                            subContent.Status = ProgressStatus.CopyError;
+                                            subContent.Status = ProgressStatus.EM_COPY_ERROR;
                                             contentCallBack(subContent);
-                                            content.Status = ProgressStatus.CopyError;
+                                            content.Status = ProgressStatus.EM_COPY_ERROR;
                                             contentCallBack(content);
                                             
                                         }
@@ -540,24 +540,24 @@ namespace UploadHost
                                     if (doneCount == content.SubList.Count)
                                     {
                                         count++;
-                                        content.Status = ProgressStatus.Copied;
+                                        content.Status = ProgressStatus.EM_COPIED;
                                         contentCallBack(content);
                                     }
                                     break;
                                 default:
                                     count++;
-                                    content.Status = ProgressStatus.Skip;
+                                    content.Status = ProgressStatus.EM_NOTCOPY;
                                     contentCallBack(content);   //更新任务列表的动态显示
                                     break;
                             }
                         }
                         catch (Exception e)
                         {
-                            content.Status = ProgressStatus.CopyError;
+                            content.Status = ProgressStatus.EM_COPY_ERROR;
                             Log.AddMessage(e.Message + string.Format("\r\nAt {0} Copy Error",content.Source));
                         }
                     }
-                    taskTemp.Status = ProgressStatus.Copied;
+                    taskTemp.Status = ProgressStatus.EM_COPIED;
                     taskTemp.CopyCount = count;
                     taskCallBack(taskTemp);
                 }
@@ -587,10 +587,10 @@ namespace UploadHost
 
                         try
                         {
-                            if ((content.Status != ProgressStatus.Copied)&&(content.Status != ProgressStatus.Skip))
+                            if ((content.Status != ProgressStatus.EM_COPIED)&&(content.Status != ProgressStatus.EM_NOTCOPY))
                                 continue;
 
-                            content.Status = ProgressStatus.Compressing;
+                            content.Status = ProgressStatus.EM_COMPRESSING;
                             contentCallBack(content);
 
                             Console.WriteLine(string.Format("Compressing {0}", content.Dest)
@@ -598,22 +598,22 @@ namespace UploadHost
 
                             switch (content.Type)
                             {
-                                case ContentType.ClientFull:    //直接在原地压缩
-                                case ContentType.ClientSlim:
-                                case ContentType.ClientPatch:
-                                case ContentType.Outcast:
+                                case ContentType.EM_FULLCLIENT:    //直接在原地压缩
+                                case ContentType.EM_SLIMCLIENT:
+                                case ContentType.EM_CLIENTPATCH:
+                                case ContentType.EM_OTHER:
                                     Compress cc = new Compress(content.Source, content.Dest, "", false);
                                     cc.CheckDir_Compress();
                                     content.TotalSize = Compress.CalculateDirectorySize(new DirectoryInfo(content.Dest));
                                     taskTemp.TotalSize += content.TotalSize;
 
-                                    content.Status = ProgressStatus.Compressed;
+                                    content.Status = ProgressStatus.EM_COMPRESSED;
                                     contentCallBack(content);
                                     count++;
                                     OldList.AddFiles(content.Dest);         //将所有本次生成的压缩档作为（根据保存期限判断哪些文件应该删除的）旧压缩档的备用资料
                                     Log.AddMessage(string.Format("{0} Compressed {1}", taskTemp.TaskName, content.Dest));
                                     break;
-                                case ContentType.Database:
+                                case ContentType.EM_GLOBALDB:
                                     Compress c = new Compress(content.Dest, content.Dest.Substring(0, content.Dest.LastIndexOf('\\') + 1), "Database", true);
                                     destFolder = c.CheckDir_Compress();
                                     FileInfo fi = new FileInfo(destFolder);
@@ -621,14 +621,14 @@ namespace UploadHost
                                     content.TotalSize = fi.Length;
                                     taskTemp.TotalSize += fi.Length;
                         
-                                    content.Status = ProgressStatus.Compressed;
+                                    content.Status = ProgressStatus.EM_COMPRESSED;
                                     content.Dest = content.Dest.TrimEnd('\\') + ".zip";
                    
                                     contentCallBack(content);
                                     count++;
                                     Log.AddMessage(string.Format("{0} Compressed {1}", taskTemp.TaskName, content.Dest));
                                     break;
-                                case ContentType.Binary:
+                                case ContentType.EM_BINARY:
                                     Compress cBinary = new Compress(content.Dest, content.Dest.Substring(0, content.Dest.LastIndexOf('\\') + 1), "Binary", true);
                                     destFolder = cBinary.CheckDir_Compress();
                                     FileInfo fiB = new FileInfo(destFolder);
@@ -636,14 +636,14 @@ namespace UploadHost
                                     content.TotalSize = fiB.Length;
                                     taskTemp.TotalSize += fiB.Length;
                         
-                                    content.Status = ProgressStatus.Compressed;
+                                    content.Status = ProgressStatus.EM_COMPRESSED;
                                     content.Dest = content.Dest.TrimEnd('\\') + ".zip";
                    
                                     contentCallBack(content);
                                     count++;
                                     Log.AddMessage(string.Format("{0} Compressed {1}", taskTemp.TaskName, content.Dest));
                                     break;
-                                case ContentType.Resource:
+                                case ContentType.EM_RESOURCE:
                                     bool isSplit = false;
 
                                     Compress cResource = null;
@@ -687,7 +687,7 @@ namespace UploadHost
                                         }
                                     }
 
-                                    content.Status = ProgressStatus.Compressed;
+                                    content.Status = ProgressStatus.EM_COMPRESSED;
                                     contentCallBack(content);
                                     count++;
                                     Log.AddMessage(string.Format("{0} Compressed {1}", taskTemp.TaskName, content.Dest));
@@ -699,12 +699,12 @@ namespace UploadHost
                         catch (Exception e)
                         {
                             Log.AddMessage(e.Message + string.Format("\r\nAt {0} Compress Error",content.Source));
-                            content.Status = ProgressStatus.CompressError;
+                            content.Status = ProgressStatus.EM_COMPRESS_ERROR;
                             contentCallBack(content);
                         }
                     }
                 }
-                taskTemp.Status = ProgressStatus.Compressed;
+                taskTemp.Status = ProgressStatus.EM_COMPRESSED;
                 taskTemp.CompressCount = count;
                 taskCallBack(taskTemp);
             }
@@ -726,7 +726,7 @@ namespace UploadHost
                     if (content == null)
                         continue;
 
-                    if (content.Status == ProgressStatus.Compressed)
+                    if (content.Status == ProgressStatus.EM_COMPRESSED)
                     {
                         Thread tUpload = new Thread(UploadThread);
                         tUpload.IsBackground = true;
@@ -757,7 +757,7 @@ namespace UploadHost
                 string remote = "";
                 bool isFtpNameCorrect = false;
                 UpdateContentCallBack contentCallBack = new UpdateContentCallBack(UpdateContent);
-                uploadContent.Status = ProgressStatus.Uploading;
+                uploadContent.Status = ProgressStatus.EM_UPLOADING;
                 contentCallBack(uploadContent);
                 foreach (StructFTPInfo ftp in FTPInfoList)
                 {
@@ -770,28 +770,28 @@ namespace UploadHost
 
                         switch (uploadContent.Type)
                         {
-                            case ContentType.ClientPatch:
+                            case ContentType.EM_CLIENTPATCH:
                                 remote = "Client_Patch";
                                 break;
-                            case ContentType.ClientFull:
+                            case ContentType.EM_FULLCLIENT:
                                 remote = "Full Client";
                                 break;
-                            case ContentType.ClientSlim:
+                            case ContentType.EM_SLIMCLIENT:
                                 remote = "Slim Client";
                                 break;
-                            case ContentType.Outcast:
+                            case ContentType.EM_OTHER:
                                 remote = uploadContent.Dest.Substring(uploadContent.Dest.LastIndexOf('\\') + 1);
                                 break;
-                            case ContentType.Database:
-                            case ContentType.Binary:
-                            case ContentType.Resource:
+                            case ContentType.EM_GLOBALDB:
+                            case ContentType.EM_BINARY:
+                            case ContentType.EM_RESOURCE:
                                 remote = "Server_Patch";
                                 break;
                         }
                         if (Directory.Exists(uploadContent.Dest))
                         {
                             string[] files;
-                            if (uploadContent.Type != ContentType.Resource)
+                            if (uploadContent.Type != ContentType.EM_RESOURCE)
                                 files = Directory.GetFiles(uploadContent.Dest);
                             else
                                 files = Directory.GetFiles(uploadContent.Dest.Substring(0, uploadContent.Dest.LastIndexOf('\\')));
@@ -811,12 +811,12 @@ namespace UploadHost
                         }
                         else
                         {
-                            uploadContent.Status = ProgressStatus.UploadError;
+                            uploadContent.Status = ProgressStatus.EM_UPLOAD_ERROR;
                             Log.AddMessage(string.Format("{0} doesn't exist!", uploadContent.Dest));
                             return;
                         }
 
-                        if (uploadContent.Status != ProgressStatus.UploadError)
+                        if (uploadContent.Status != ProgressStatus.EM_UPLOAD_ERROR)
                             uploadContent = ContentList.Find(delegate(Content c) { return c.ID.Equals(uploadContent.ID); });
                         if (uploadContent != null)
                             contentCallBack(uploadContent);
@@ -826,7 +826,7 @@ namespace UploadHost
                         uploadContent = ContentList.Find(delegate(Content c) { return c.ID.Equals(uploadContent.ID); });
                         if (uploadContent != null)
                         {
-                            uploadContent.Status = ProgressStatus.UploadError;
+                            uploadContent.Status = ProgressStatus.EM_UPLOAD_ERROR;
                             contentCallBack(uploadContent);
                         }
                         Log.AddMessage(e.Message + string.Format("\r\nAt UploadThread Error\r\n{0}", uploadContent.Dest));

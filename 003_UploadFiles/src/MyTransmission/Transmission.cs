@@ -422,8 +422,8 @@ namespace MyTransmission
                     ResContent = new Content();
                     ResContent._ID = Guid.NewGuid();
                     ResContent.ParentID = NewTask.ID;
-                    ResContent.Type = ContentType.Resource;
-                    ResContent.Status = ProgressStatus.Normal;
+                    ResContent.Type = ContentType.EM_RESOURCE;
+                    ResContent.Status = ProgressStatus.EM_NOTUPLOAD;
                     ResContent.Source = "";
                     ResContent.Dest = String.Empty;
                     ResContent.ZipList = new List<string>();
@@ -433,7 +433,7 @@ namespace MyTransmission
                 Content cont = new Content();
                 cont._ID = Guid.NewGuid();
                 cont.Type = type;
-                cont.Status = ProgressStatus.Normal;
+                cont.Status = ProgressStatus.EM_NOTUPLOAD;
                 cont.Source = source;
                 cont.Dest = dest;
                 cont.CurrentSize = 0;
@@ -441,12 +441,12 @@ namespace MyTransmission
 
                 switch (type)
                 {
-                    case ContentType.Plugin:
-                    case ContentType.Core:
-                    case ContentType.Script:
-                    case ContentType.Excel:
+                    case ContentType.EM_DATAFDB:
+                    case ContentType.EM_LUAFDB:
+                    case ContentType.EM_MODELFDB:
+                    case ContentType.EM_WDB:
                         {
-                            // Plugin, core, script and Excel items go under one resource node,
+                            // The data, LUAScript, model and wdb parts go under one resource node,
                             // which is added to the task only once, on the first such item. Its
                             // folder is the dest path up to and including its last '\\'. Example:
                             // "a\\b\\c.dll" gives "a\\b\\".

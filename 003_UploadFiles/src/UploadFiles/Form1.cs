@@ -304,37 +304,37 @@ namespace UploadFiles
 
                 switch (type)
                 {
-                    case ContentType.ClientFast:
+                    case ContentType.EM_SLIMCLIENT:
                         str = "Slim Client";
                         break;
-                    case ContentType.Client:
+                    case ContentType.EM_FULLCLIENT:
                         str = "Full Client";
                         break;
-                    case ContentType.Patch:
+                    case ContentType.EM_CLIENTPATCH:
                         str = "Client Patch";
                         break;
-                    case ContentType.Exe:
+                    case ContentType.EM_BINARY:
                         str = "Binary";
                         break;
-                    case ContentType.Global_DB:
+                    case ContentType.EM_GLOBALDB:
                         str = "GlobalDB";
                         break;
-                    case ContentType.Resource:
+                    case ContentType.EM_RESOURCE:
                         str = "Resource";
                         break;
-                    case ContentType.data_fdb:
+                    case ContentType.EM_DATAFDB:
                         str = "data.fdb";
                         break;
-                    case ContentType.LUAScript_fdb:
+                    case ContentType.EM_LUAFDB:
                         str = "LUAScript.fdb";
                         break;
-                    case ContentType.model_fdb:
+                    case ContentType.EM_MODELFDB:
                         str = "model.fdb";
                         break;
-                    case ContentType.wdb:
+                    case ContentType.EM_WDB:
                         str = "wdb";
                         break;
-                    case ContentType.Other:
+                    case ContentType.EM_OTHER:
                         str = "其它";
                         break;
                 }
@@ -358,13 +358,13 @@ namespace UploadFiles
 
                 switch (status)
                 {
-                    case ProgressStatus.ReadyCopy:      str = ""; break;
-                    case ProgressStatus.DoingCopy:      str = "複製中"; break;
-                    case ProgressStatus.DoneCopy:       str = "複製完畢"; break;
-                    case ProgressStatus.DoingZip:       str = "壓縮中"; break;
-                    case ProgressStatus.DoneZip:        str = "壓縮完畢"; break;
-                    case ProgressStatus.DoingUpload:    str = "上傳中"; break;
-                    case ProgressStatus.Finish:         str = "完成"; break;
+                    case ProgressStatus.EM_NOTUPLOAD:      str = ""; break;
+                    case ProgressStatus.EM_COPYING:      str = "複製中"; break;
+                    case ProgressStatus.EM_COPIED:       str = "複製完畢"; break;
+                    case ProgressStatus.EM_COMPRESSING:       str = "壓縮中"; break;
+                    case ProgressStatus.EM_COMPRESSED:        str = "壓縮完畢"; break;
+                    case ProgressStatus.EM_UPLOADING:    str = "上傳中"; break;
+                    case ProgressStatus.EM_FINISH:         str = "完成"; break;
                     default:                            str = "嗯栽啦！"; break;
                 }
 
@@ -605,7 +605,7 @@ namespace UploadFiles
                                     // A finished task has its remaining-time cell cleared in the
                                     // else branch. A task with CurrentSize 0 keeps whatever text
                                     // the cell already had.
-                                    if (task.Status != ProgressStatus.Finish)	// 完成不必再算
+                                    if (task.Status != ProgressStatus.EM_FINISH)	// 完成不必再算
                                     {
                                         if (task.CurrentSize > 0)	// 必須要有上傳過，否則除數為零
                                         {
@@ -666,7 +666,7 @@ namespace UploadFiles
                                             else if (content.TotalSize >= (1024 * 1024))
                                                 node.SubItems[2].Text = String.Format("{0:0.##} MB", (double)content.TotalSize / 1024 / 1024);
 
-                                            if (content.Status != ProgressStatus.Finish)
+                                            if (content.Status != ProgressStatus.EM_FINISH)
                                             {
                                                 if (content.CurrentSize > 0)
                                                 {
@@ -732,7 +732,7 @@ namespace UploadFiles
                                                     else if (content.TotalSize >= (1024 * 1024))
                                                         subNode1.SubItems[2].Text = String.Format("{0:0.##} MB", (double)content.TotalSize / 1024 / 1024);
 
-                                                    if (content.Status != ProgressStatus.Finish)
+                                                    if (content.Status != ProgressStatus.EM_FINISH)
                                                     {
                                                         if (content.CurrentSize > 0)
                                                         {

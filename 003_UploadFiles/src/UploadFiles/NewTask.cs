@@ -129,11 +129,11 @@ namespace UploadFiles {
                     }
 
                     txt_FullClient.Text = path;
-                    AddListViewItem(ContentType.FullClient);
+                    AddListViewItem(ContentType.EM_FULLCLIENT);
                 } else {
                     txt_FullClient.Enabled = false;
                     txt_FullClient.Text = string.Empty;
-                    RemoveListViewItem(ContentType.FullClient);
+                    RemoveListViewItem(ContentType.EM_FULLCLIENT);
                 }
             } catch (Exception ex) {
                 MessageBox.Show(ex.Message + "\r\nat chk_FullClient_CheckedChanged");
@@ -154,11 +154,11 @@ namespace UploadFiles {
                     }
 
                     txt_SlimClient.Text = path;
-                    AddListViewItem(ContentType.SlimClient);
+                    AddListViewItem(ContentType.EM_SLIMCLIENT);
                 } else {
                     txt_SlimClient.Enabled = false;
                     txt_SlimClient.Text = string.Empty;
-                    RemoveListViewItem(ContentType.SlimClient);
+                    RemoveListViewItem(ContentType.EM_SLIMCLIENT);
                 }
             } catch (Exception ex) {
                 MessageBox.Show(ex.Message + "\r\nat chk_SlimClient_CheckedChanged");
@@ -179,11 +179,11 @@ namespace UploadFiles {
                     }
 
                     txt_ClientPath.Text = path;
-                    AddListViewItem(ContentType.ClientPath);
+                    AddListViewItem(ContentType.EM_CLIENTPATCH);
                 } else {
                     txt_ClientPath.Enabled = false;
                     txt_ClientPath.Text = string.Empty;
-                    RemoveListViewItem(ContentType.ClientPath);
+                    RemoveListViewItem(ContentType.EM_CLIENTPATCH);
                 }
             } catch (Exception ex) {
                 MessageBox.Show(ex.Message + "\r\nat chk_ClientPath_CheckedChanged");
@@ -199,7 +199,7 @@ namespace UploadFiles {
                 if (string.IsNullOrEmpty(txt_FullClient.Text) || !Directory.Exists(txt_FullClient.Text))
                     return;
 
-                AddListViewItem(ContentType.FullClient);
+                AddListViewItem(ContentType.EM_FULLCLIENT);
             } catch (Exception ex) {
                 MessageBox.Show(ex.Message + "\r\nat txt_FullClient_TextChanged");
             }
@@ -210,7 +210,7 @@ namespace UploadFiles {
                 if (string.IsNullOrEmpty(txt_SlimClient.Text) || !Directory.Exists(txt_SlimClient.Text))
                     return;
 
-                AddListViewItem(ContentType.SlimClient);
+                AddListViewItem(ContentType.EM_SLIMCLIENT);
             } catch (Exception ex) {
                 MessageBox.Show(ex.Message + "\r\nat txt_SlimClient_TextChanged");
             }
@@ -221,7 +221,7 @@ namespace UploadFiles {
                 if (string.IsNullOrEmpty(txt_ClientPath.Text) || !Directory.Exists(txt_ClientPath.Text))
                     return;
 
-                AddListViewItem(ContentType.ClientPath);
+                AddListViewItem(ContentType.EM_CLIENTPATCH);
             } catch (Exception ex) {
                 MessageBox.Show(ex.Message + "\r\nat txt_ClientPath_TextChanged");
             }
@@ -253,9 +253,9 @@ namespace UploadFiles {
                 // listed, use the new target folder.
                 ChangeServerPath();
                 if (chk_Binary.Checked) {
-                    AddListViewItem(ContentType.Binary);
+                    AddListViewItem(ContentType.EM_BINARY);
                 } else {
-                    RemoveListViewItem(ContentType.Binary);
+                    RemoveListViewItem(ContentType.EM_BINARY);
                 }
                 Check_chk_ServerPath();
             } catch (Exception ex) {
@@ -267,9 +267,9 @@ namespace UploadFiles {
             try {
                 ChangeServerPath();
                 if (chk_GlobalDB.Checked) {
-                    AddListViewItem(ContentType.GlobalDB);
+                    AddListViewItem(ContentType.EM_GLOBALDB);
                 } else {
-                    RemoveListViewItem(ContentType.GlobalDB);
+                    RemoveListViewItem(ContentType.EM_GLOBALDB);
                 }
                 Check_chk_ServerPath();
             } catch (Exception ex) {
@@ -326,9 +326,9 @@ namespace UploadFiles {
                         // ChangeServerPath runs before the add so the suffix already includes wdb.
                         ChangeServerPath();
                         if (status)
-                            AddListViewItem(ContentType.WDB);
+                            AddListViewItem(ContentType.EM_WDB);
                         else
-                            RemoveListViewItem(ContentType.WDB);
+                            RemoveListViewItem(ContentType.EM_WDB);
                         Check_chk_Resource();
                         break;
                     case "nodeData":                        //fdb-data
@@ -341,7 +341,7 @@ namespace UploadFiles {
                             // This restores the source last chosen by a radio button or set by the
                             // server selection.
                             txt_DataSource.Text = DataPath;
-                            AddListViewItem(ContentType.Fdb_Data);
+                            AddListViewItem(ContentType.EM_DATAFDB);
                         } else {
                             rdoData_Client.Enabled = false;
                             rdoData_Server.Enabled = false;
@@ -349,7 +349,7 @@ namespace UploadFiles {
                             // does not exist, so no row is added.
                             txt_DataSource.Text = string.Empty;
                             txt_DataSource.Enabled = false;
-                            RemoveListViewItem(ContentType.Fdb_Data);
+                            RemoveListViewItem(ContentType.EM_DATAFDB);
                         }                        
                         CheckFDBNodes();
                         break;
@@ -357,9 +357,9 @@ namespace UploadFiles {
                         status = trv_Resource.Nodes[0].Nodes["nodeLUAScript"].Checked;
                         ChangeServerPath();                       
                         if (status) {
-                            AddListViewItem(ContentType.Fdb_LUAScript);
+                            AddListViewItem(ContentType.EM_LUAFDB);
                         } else {
-                            RemoveListViewItem(ContentType.Fdb_LUAScript);                            
+                            RemoveListViewItem(ContentType.EM_LUAFDB);                            
                         }                       
                         CheckFDBNodes();
                         break;
@@ -371,13 +371,13 @@ namespace UploadFiles {
                             rdoModel_Server.Enabled = true;
                             txt_ModelSource.Enabled = true;
                             txt_ModelSource.Text = ModelPath;
-                            AddListViewItem(ContentType.Fdb_Model);
+                            AddListViewItem(ContentType.EM_MODELFDB);
                         } else {
                             rdoModel_Client.Enabled = false;
                             rdoModel_Server.Enabled = false;
                             txt_ModelSource.Text = string.Empty;
                             txt_ModelSource.Enabled = false;
-                            RemoveListViewItem(ContentType.Fdb_Model);
+                            RemoveListViewItem(ContentType.EM_MODELFDB);
                         }                      
                         CheckFDBNodes();
                         break;
@@ -397,7 +397,7 @@ namespace UploadFiles {
                 if(rdoData_Client.Checked && trv_Resource.Nodes[0].Nodes["nodeData"].Checked) {
                     DataPath = string.Format(@"{0}\_{1}\Client\{2}.{3}\fdb", Transmission.ClientRootDir, cmb_DestName.SelectedItem.ToString().ToUpper(), txt_Version.Text, cmb_DestName.SelectedItem.ToString().ToLower());
                     txt_DataSource.Text = DataPath;
-                    AddListViewItem(ContentType.Fdb_Data);
+                    AddListViewItem(ContentType.EM_DATAFDB);
                 }
             } catch (Exception ex) {
                 MessageBox.Show(ex.Message + "\r\nat rdoData_Client_CheckedChanged");
@@ -409,7 +409,7 @@ namespace UploadFiles {
                 if (rdoData_Server.Checked && trv_Resource.Nodes[0].Nodes["nodeData"].Checked) {
                     DataPath = Path.Combine(ResourcePath, "fdb");
                     txt_DataSource.Text = DataPath;
-                    AddListViewItem(ContentType.Fdb_Data);
+                    AddListViewItem(ContentType.EM_DATAFDB);
                 } 
             } catch (Exception ex) {
                 MessageBox.Show(ex.Message + "\r\nat rdoData_Server_CheckedChanged");
@@ -423,7 +423,7 @@ namespace UploadFiles {
                     // as the data source.
                     ModelPath = string.Format(@"{0}\_{1}\Client\{2}.{3}\fdb", Transmission.ClientRootDir, cmb_DestName.SelectedItem.ToString().ToUpper(), txt_Version.Text, cmb_DestName.SelectedItem.ToString().ToLower());
                     txt_ModelSource.Text = ModelPath;
-                    AddListViewItem(ContentType.Fdb_Model);
+                    AddListViewItem(ContentType.EM_MODELFDB);
                 } 
             } catch (Exception ex) {
                 MessageBox.Show(ex.Message + "\r\nat rdoModel_Client_CheckedChanged");
@@ -436,7 +436,7 @@ namespace UploadFiles {
                     // Example: BinaryPath D:\Srv\Bin gives D:\Srv\Bin\fdb.
                     ModelPath = string.Format(@"{0}\fdb", BinaryPath);
                     txt_ModelSource.Text = ModelPath;
-                    AddListViewItem(ContentType.Fdb_Model);
+                    AddListViewItem(ContentType.EM_MODELFDB);
                 } 
             } catch (Exception ex) {
                 MessageBox.Show(ex.Message + "\r\nat rdoModel_Server_CheckedChanged");
@@ -446,7 +446,7 @@ namespace UploadFiles {
         private void txt_DataSource_TextChanged(object sender, EventArgs e) {
             try {
                 if (Directory.Exists(txt_DataSource.Text)) {
-                    AddListViewItem(ContentType.Fdb_Data);
+                    AddListViewItem(ContentType.EM_DATAFDB);
                 }
             } catch (Exception ex) {
                 MessageBox.Show(ex.Message + "\r\nat txt_DataSource_TextChanged");
@@ -456,7 +456,7 @@ namespace UploadFiles {
         private void txt_ModelSource_TextChanged(object sender, EventArgs e) {
             try {
                 if (Directory.Exists(txt_ModelSource.Text)) {
-                    AddListViewItem(ContentType.Fdb_Model);
+                    AddListViewItem(ContentType.EM_MODELFDB);
                 }
             } catch (Exception ex) {
                 MessageBox.Show(ex.Message + "\r\nat txt_ModelSource_TextChanged");
@@ -564,7 +564,7 @@ namespace UploadFiles {
                     if (string.Equals(lvItem.Tag.ToString(), lvItem.SubItems[1].Text)) {
                         // If no handler is attached, invoking the null event throws. The catch
                         // below shows the message, and the form stays open.
-                        SendContent.Invoke(ContentType.BinaryTask, lvItem.SubItems[1].Text, lvItem.SubItems[2].Text);
+                        SendContent.Invoke(ContentType.EM_OTHER, lvItem.SubItems[1].Text, lvItem.SubItems[2].Text);
                     } else {
                         SendContent.Invoke((ContentType)lvItem.Tag, lvItem.SubItems[1].Text, lvItem.SubItems[2].Text);
                     }
@@ -694,31 +694,31 @@ namespace UploadFiles {
         private string GetTaskTypeName(ContentType type) {
             string name = string.Empty;
             switch (type) {
-                case ContentType.FullClient:                    //Full Client
+                case ContentType.EM_FULLCLIENT:                    //Full Client
                     name = "Full Client";
                     break;
-                case ContentType.SlimClient:                    //Slim Client
+                case ContentType.EM_SLIMCLIENT:                    //Slim Client
                     name = "Slim Client";
                     break;
-                case ContentType.ClientPath:                    //Client Path
+                case ContentType.EM_CLIENTPATCH:                    //Client Path
                     name = "Client Path";
                     break;
-                case ContentType.Binary:                        //Binary
+                case ContentType.EM_BINARY:                        //Binary
                     name = "Binary";
                     break;
-                case ContentType.GlobalDB:                      //GlobalDB
+                case ContentType.EM_GLOBALDB:                      //GlobalDB
                     name = "GlobalDB";
                     break;
-                case ContentType.Fdb_Data:                      //fdb-data
+                case ContentType.EM_DATAFDB:                      //fdb-data
                     name = "data.fdb";
                     break;
-                case ContentType.Fdb_LUAScript:
+                case ContentType.EM_LUAFDB:
                     name = "LUAScript.fdb";
                     break;
-                case ContentType.Fdb_Model:                     //fdb-model
+                case ContentType.EM_MODELFDB:                     //fdb-model
                     name = "model.fdb";
                     break;
-                case ContentType.WDB:                           //wdb
+                case ContentType.EM_WDB:                           //wdb
                     name = "wdb";
                     break;
                 default:                                        //other
@@ -730,33 +730,33 @@ namespace UploadFiles {
         private string GetTaskSource(ContentType type) {
             string source = string.Empty;
             switch (type) {
-                case ContentType.FullClient:                    //Full Client
+                case ContentType.EM_FULLCLIENT:                    //Full Client
                     source = txt_FullClient.Text;
                     break;
-                case ContentType.SlimClient:                    //Slim Client
+                case ContentType.EM_SLIMCLIENT:                    //Slim Client
                     source = txt_SlimClient.Text;
                     break;
-                case ContentType.ClientPath:                    //Client Path
+                case ContentType.EM_CLIENTPATCH:                    //Client Path
                     source = txt_ClientPath.Text;
                     break;
-                case ContentType.Binary:                        //Binary
+                case ContentType.EM_BINARY:                        //Binary
                     source = BinaryPath;
                     break;
-                case ContentType.GlobalDB:                      //GlobalDB
+                case ContentType.EM_GLOBALDB:                      //GlobalDB
                     // GlobalDB's source is a name, not a folder: the server entry "Main" gives
                     // "TW_GlobalDB_MAIN".
                     source = "TW_GlobalDB_" + ((ComboBoxData)cmb_Server.SelectedItem).DataName.ToUpper();
                     break;
-                case ContentType.Fdb_Data:                      //fdb-data
+                case ContentType.EM_DATAFDB:                      //fdb-data
                     source = txt_DataSource.Text;
                     break;
-                case ContentType.Fdb_LUAScript:
+                case ContentType.EM_LUAFDB:
                     source = Path.Combine(ResourcePath, "fdb");
                     break;
-                case ContentType.Fdb_Model:                     //fdb-model
+                case ContentType.EM_MODELFDB:                     //fdb-model
                     source = txt_ModelSource.Text;
                     break;
-                case ContentType.WDB:                           //wdb
+                case ContentType.EM_WDB:                           //wdb
                     source = Path.Combine(ResourcePath, "wdb");
                     break;
                 default:                                        //other
@@ -775,41 +775,41 @@ namespace UploadFiles {
         private string GetUploadPath(ContentType type) {
             string uploadLocation = string.Empty;
             switch (type) {
-                case ContentType.FullClient:                    //Full Client
+                case ContentType.EM_FULLCLIENT:                    //Full Client
                     uploadLocation = txt_FullClient.Text.Insert(txt_FullClient.Text.LastIndexOf('\\') + 1, DateTime.Now.ToString("MMdd") + "_");
                     break;
-                case ContentType.SlimClient:                    //Slim Client
+                case ContentType.EM_SLIMCLIENT:                    //Slim Client
                     uploadLocation = txt_SlimClient.Text.Insert(txt_SlimClient.Text.LastIndexOf('\\') + 1, DateTime.Now.ToString("MMdd") + "_");
                     break;
-                case ContentType.ClientPath:                    //Client Path
+                case ContentType.EM_CLIENTPATCH:                    //Client Path
                     uploadLocation = txt_ClientPath.Text.Insert(txt_ClientPath.Text.LastIndexOf('\\') + 1, DateTime.Now.ToString("MMdd") + "_");
                     break;
-                case ContentType.Binary:                        //Binary
+                case ContentType.EM_BINARY:                        //Binary
                     if (!Directory.Exists(NewTask.DestPath))
                         Directory.CreateDirectory(NewTask.DestPath);
                     uploadLocation = string.Format(@"{0}\{1}{2}\Binary", NewTask.DestPath, NewTask.UploadDirName, NewTask.DestName);
                     break;
-                case ContentType.GlobalDB:                      //GlobalDB
+                case ContentType.EM_GLOBALDB:                      //GlobalDB
                     if (Directory.Exists(NewTask.DestPath))
                         Directory.CreateDirectory(NewTask.DestPath);
                     uploadLocation = string.Format(@"{0}\{1}{2}\Database", NewTask.DestPath, NewTask.UploadDirName, NewTask.DestName);
                     break;
-                case ContentType.Fdb_Data:                       //fdb-data
+                case ContentType.EM_DATAFDB:                       //fdb-data
                     if (Directory.Exists(NewTask.DestPath))
                         Directory.CreateDirectory(NewTask.DestPath);
                     uploadLocation = string.Format(@"{0}\{1}{2}\Resource\fdb", NewTask.DestPath, NewTask.UploadDirName, NewTask.DestName);
                     break;
-                case ContentType.Fdb_LUAScript:
+                case ContentType.EM_LUAFDB:
                     if (Directory.Exists(NewTask.DestPath))
                         Directory.CreateDirectory(NewTask.DestPath);
                     uploadLocation = string.Format(@"{0}\{1}{2}\Resource\fdb", NewTask.DestPath, NewTask.UploadDirName, NewTask.DestName);
                     break;
-                case ContentType.Fdb_Model:                      //fdb-model
+                case ContentType.EM_MODELFDB:                      //fdb-model
                     if (Directory.Exists(NewTask.DestPath))
                         Directory.CreateDirectory(NewTask.DestPath);
                     uploadLocation = string.Format(@"{0}\{1}{2}\Resource\fdb", NewTask.DestPath, NewTask.UploadDirName, NewTask.DestName);
                     break;
-                case ContentType.WDB:                            //wdb
+                case ContentType.EM_WDB:                            //wdb
                     if (Directory.Exists(NewTask.DestPath))
                         Directory.CreateDirectory(NewTask.DestPath);
                     uploadLocation = string.Format(@"{0}\{1}{2}\Resource\wdb", NewTask.DestPath, NewTask.UploadDirName, NewTask.DestName);
@@ -916,7 +916,7 @@ namespace UploadFiles {
             foreach (ListViewItem lvItem in lvw_UploadList.Items) {  
                 try {
                     ContentType type = (ContentType)lvItem.Tag;
-                    if (type == ContentType.Other || type == ContentType.FullClient || type == ContentType.SlimClient || type == ContentType.ClientPath || type == ContentType.BinaryTask)
+                    if (type == ContentType.EM_OTHER || type == ContentType.EM_FULLCLIENT || type == ContentType.EM_SLIMCLIENT || type == ContentType.EM_CLIENTPATCH || type == ContentType.EM_OTHER)
                         continue;
                     lvItem.SubItems[1].Text = GetTaskSource(type);
                     lvItem.SubItems[2].Text = GetUploadPath(type);
@@ -956,7 +956,7 @@ namespace UploadFiles {
             foreach (ListViewItem lvItem in lvw_UploadList.Items) {
                 try {
                     if ((ContentType)lvItem.Tag == type) {
-                        if (type == ContentType.BinaryTask)
+                        if (type == ContentType.EM_OTHER)
                             continue;
                         lvItem.SubItems[1].Text = source;
                         lvItem.SubItems[2].Text = uploadLocation;
@@ -1040,31 +1040,31 @@ namespace UploadFiles {
         /// </summary>
         private void ResetOption(ContentType type) {
             switch (type) {
-                case ContentType.FullClient:
+                case ContentType.EM_FULLCLIENT:
                     chk_FullClient.Checked = false;
                     break;
-                case ContentType.SlimClient:
+                case ContentType.EM_SLIMCLIENT:
                     chk_SlimClient.Checked = false;
                     break;
-                case ContentType.ClientPath:
+                case ContentType.EM_CLIENTPATCH:
                     chk_ClientPath.Checked = false;
                     break;
-                case ContentType.Binary:
+                case ContentType.EM_BINARY:
                     chk_Binary.Checked = false;
                     break;
-                case ContentType.GlobalDB:
+                case ContentType.EM_GLOBALDB:
                     chk_GlobalDB.Checked = false;
                     break;
-                case ContentType.Fdb_Data:
+                case ContentType.EM_DATAFDB:
                     trv_Resource.Nodes["nodeFdb"].Nodes["nodeData"].Checked = false;
                     break;
-                case ContentType.Fdb_LUAScript:
+                case ContentType.EM_LUAFDB:
                     trv_Resource.Nodes["nodeFdb"].Nodes["nodeLUAScript"].Checked = false;
                     break;
-                case ContentType.Fdb_Model:
+                case ContentType.EM_MODELFDB:
                     trv_Resource.Nodes["nodeFdb"].Nodes["nodeModel"].Checked = false;
                     break;
-                case ContentType.WDB:
+                case ContentType.EM_WDB:
                     trv_Resource.Nodes["nodeWdb"].Checked = false;
                     break;
                 default:                        //other
@@ -1086,12 +1086,12 @@ namespace UploadFiles {
                     for (int i = 0; i < lvw_UploadList.Items.Count; i++) {
                         ListViewItem item = lvw_UploadList.Items[i];
                         switch ((ContentType)item.Tag) {
-                            case ContentType.GlobalDB:
-                            case ContentType.Binary:
-                            case ContentType.Fdb_Data:
-                            case ContentType.Fdb_LUAScript:
-                            case ContentType.Fdb_Model:
-                            case ContentType.WDB:
+                            case ContentType.EM_GLOBALDB:
+                            case ContentType.EM_BINARY:
+                            case ContentType.EM_DATAFDB:
+                            case ContentType.EM_LUAFDB:
+                            case ContentType.EM_MODELFDB:
+                            case ContentType.EM_WDB:
                                 if (item.SubItems[2].Text.Contains(NewTask.UploadDirName + NewTask.DestName)) {
                                     item.SubItems[2].Text = item.SubItems[2].Text.Replace(NewTask.UploadDirName + NewTask.DestName, dir);
                                 }
