@@ -116,6 +116,8 @@ namespace MyCompress
             String arg = String.Empty;
             try
             {
+                // A backslash before the closing quote would escape it, so the source goes without one.
+                source = source.TrimEnd('\\');
                 if (!System.IO.Directory.Exists(rarPath))
                 {
                     System.IO.Directory.CreateDirectory(rarPath);
@@ -147,11 +149,11 @@ namespace MyCompress
                 System.Diagnostics.Process fileCompress = new System.Diagnostics.Process();
 
                 // WinRAR.exe must be resolvable from the process search path; the working
-                // directory is the destination folder.
+                // directory is the destination folder, without its final backslash.
                 fileCompress.StartInfo.FileName = "WinRAR.exe";
                 fileCompress.StartInfo.Arguments = FullCommand;
                 fileCompress.StartInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Normal;
-                fileCompress.StartInfo.WorkingDirectory = rarPath;
+                fileCompress.StartInfo.WorkingDirectory = rarPath.TrimEnd('\\');
                 fileCompress.Start();
                 fileCompress.WaitForExit();
                 if (fileCompress.HasExited)

@@ -281,6 +281,7 @@ namespace UploadHost
                                     j--;
                                 }
                             }
+                            RemoveNode(TaskList[i]);
                             TaskList.RemoveAt(i);
                         }
                         continue;
@@ -307,7 +308,22 @@ namespace UploadHost
                             TaskList[i] = task;
                             break;
                         case ProgressStatus.EM_COMPRESSED:
-                                
+                            int uploadIndex = UploadList.FindIndex(delegate(StructUpload u) { return u.ID.Equals(task.ID); });
+                            if (uploadIndex < 0)
+                            {
+                                StructUpload newUpload = new StructUpload();
+                                newUpload.ID = task.ID;
+                                newUpload.ThreadList = new List<Thread>();
+                                UploadList.Add(newUpload);
+                                uploadIndex = UploadList.Count - 1;
+                                TaskTimer timer = new TaskTimer(task.ID);
+                                timer.UploadStatistics += new UploadStatisticsEventHandler(UploadTaskStatistics);
+                                TimerList.Add(timer);
+                            }
+                            StructUpload upload = UploadList[uploadIndex];
+                            upload.ThreadList.RemoveAll(delegate(Thread t) { return !t.IsAlive; });
+                            if (upload.ThreadList.Count < MaxUploadCount)
+                                UploadList[uploadIndex] = SetUploadThread(task, upload);
                             break;
                         default:
                             break;
