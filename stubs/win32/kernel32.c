@@ -70,23 +70,22 @@ static int find_section(const char *section)
 }
 
 /* Index of the key's line inside the section that starts at line start, or -1; *end gets the
- * index where the section ends. */
+ * index just after the section's last line that is not blank. */
 static int find_key(int start, const char *key, int *end)
 {
     char buf[LINE_LEN];
-    int i;
-    for (i = start + 1; i < line_count && !section_name(i, buf); i++) {
+    *end = start + 1;
+    for (int i = start + 1; i < line_count && !section_name(i, buf); i++) {
         char *s = trim(strcpy(buf, lines[i]));
         char *eq = strchr(s, '=');
+        if (*s)
+            *end = i + 1;
         if (*s == ';' || !eq)
             continue;
         *eq = '\0';
-        if (strcasecmp(trim(s), key) == 0) {
-            *end = i;
+        if (strcasecmp(trim(s), key) == 0)
             return i;
-        }
     }
-    *end = i;
     return -1;
 }
 
