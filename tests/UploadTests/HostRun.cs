@@ -75,7 +75,7 @@ namespace UploadTests
             process.ErrorDataReceived += (s, e) => { lock (this) Output += e.Data + "\n"; };
             process.BeginOutputReadLine();
             process.BeginErrorReadLine();
-            Wait.Until(() => Temp.Accepts(Address, Port), 30, "the host listens on " + Port + "; it said: " + Output);
+            Wait.Until(() => Temp.Listens(Port), 30, "the host listens on " + Port + "; it said: " + Output);
         }
 
         public void Stop()
@@ -167,7 +167,7 @@ namespace UploadTests
                     return (T)packet;
             }
             throw new TimeoutException("no " + typeof(T).Name + " came; seen: " +
-                string.Join(", ", Seen.Select(p => p.ToString())));
+                string.Join(", ", Seen.GroupBy(p => p.ToString()).Select(g => g.Count() + " " + g.Key)));
         }
 
         /// <summary>The next state the host broadcasts for the content, skipping repeats.</summary>
@@ -214,20 +214,16 @@ namespace UploadTests
             return port;
         }
 
-        public static bool Accepts(IPAddress address, int port)
+        /// <summary>
+        /// Whether a socket listens on the port, read from /proc/net/tcp rather than by connecting:
+        /// the host logs each connection after its reader may already have closed it.
+        /// </summary>
+        public static bool Listens(int port)
         {
-            try
-            {
-                using (TcpClient client = new TcpClient())
-                {
-                    client.Connect(address, port);
-                    return true;
-                }
-            }
-            catch (SocketException)
-            {
-                return false;
-            }
+            string local = ":" + port.ToString("X4") + " ";
+            return File.ReadAllLines("/proc/net/tcp").Skip(1)
+                .Select(l => l.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
+                .Any(f => (f[1] + " ").EndsWith(local) && f[3] == "0A");
         }
 
         public static Tuple<ContentType, string, string> Row(ContentType type, string source, string dest)

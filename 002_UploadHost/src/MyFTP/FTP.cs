@@ -291,6 +291,9 @@ namespace MyFTP
             }
             catch (Exception ex)
             {
+                // 同時上傳的另一個工作可能已建立此目錄
+                if (this.CheckPath(strDir))
+                    return true;
                 throw ex;
             }
         }
