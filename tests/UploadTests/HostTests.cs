@@ -102,7 +102,8 @@ namespace UploadTests
                 using (HostClient watcher = host.Connect())
                 using (HostClient sender = host.Connect())
                 {
-                    watcher.Send(new RequestCurrentTasks_Packet());
+                    watcher.Send(new RequestSetting_Packet());
+                    watcher.Next<ReturnServerList_Packet>(p => p.LocalServerName == "Test");
                     Guid id = sender.SendTask("XX",
                         Row(ContentType.EM_BINARY, host.Dir + @"\nothing", host.Dir + @"\Binary"),
                         Row(ContentType.EM_WDB, host.Dir + @"\wdb", host.Dir + @"\Resource\wdb"));

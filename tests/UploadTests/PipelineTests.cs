@@ -50,7 +50,8 @@ namespace UploadTests
             Backup = dir + "/Backup";
             using (HostClient client = Host.Connect())
             {
-                client.Send(new RequestCurrentTasks_Packet());
+                client.Send(new RequestSetting_Packet());
+                client.Next<ReturnServerList_Packet>(p => p.LocalServerName == "Test");
                 TaskId = client.SendTask("TW",
                     Row(ContentType.EM_FULLCLIENT, Client + "1.2.3.4567.tw", Client + "1214_1.2.3.4567.tw"),
                     Row(ContentType.EM_BINARY, dir + "/Main/Binary", Server + @"\Binary"),
@@ -156,7 +157,8 @@ namespace UploadTests
 
             using (HostClient client = run.Host.Connect())
             {
-                client.Send(new RequestCurrentTasks_Packet());
+                client.Send(new RequestSetting_Packet());
+                client.Next<ReturnServerList_Packet>(p => p.LocalServerName == "Test");
                 Assert.Throws<TimeoutException>(() => client.Next<AddTask_Packet>(null, 3));
             }
         }
