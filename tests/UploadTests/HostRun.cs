@@ -105,6 +105,9 @@ namespace UploadTests
     /// </summary>
     public sealed class HostClient : IDisposable
     {
+        // One sender for the whole run, as the client has one: a Transmission that is collected
+        // closes the static socket in its finalizer.
+        private static readonly ClientTransmission Sender = new ClientTransmission("127.0.0.1", 1);
         public readonly Socket Socket;
         public readonly BlockingCollection<object> Received = new BlockingCollection<object>();
         public readonly List<object> Seen = new List<object>();
@@ -113,6 +116,7 @@ namespace UploadTests
         {
             Socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
             Socket.Connect(address, port);
+            Socket.NoDelay = true;
             Thread reader = new Thread(Read);
             reader.IsBackground = true;
             reader.Start();
@@ -144,14 +148,13 @@ namespace UploadTests
         /// <summary>Sends a task the way the client's New Task dialog hands its rows over.</summary>
         public Guid SendTask(string country, params Tuple<ContentType, string, string>[] rows)
         {
-            ClientTransmission transmission = new ClientTransmission("127.0.0.1", 1);
             ClientTransmission.socketClient = Socket;
             ClientTransmission.NewTask = null;
             ClientTransmission.ResContent = null;
             foreach (Tuple<ContentType, string, string> row in rows)
-                transmission.AddNewContent(row.Item1, row.Item2, row.Item3);
+                Sender.AddNewContent(row.Item1, row.Item2, row.Item3);
             Guid id = ClientTransmission.NewTask.ID;
-            transmission.SendNewTask(country, "folder");
+            Sender.SendNewTask(country, "folder");
             return id;
         }
 

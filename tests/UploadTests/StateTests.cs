@@ -28,7 +28,11 @@ namespace UploadTests
                     id = client.SendTask("XX", Row(ContentType.EM_BINARY, host.Dir + "/Main/Binary", host.Dir + @"\Out\Binary"));
                     client.NextContent(client.Next<AddContent_Packet>().content.ID, c => c.Status == ProgressStatus.EM_COPYING);
                 }
-                System.Threading.Thread.Sleep(1500);
+                // Stopped right after a save: the host rewrites both files every half second.
+                string saved = host.Dir + "/Tasks/_Conts.dat";
+                DateTime last = File.GetLastWriteTimeUtc(saved);
+                Wait.Until(() => File.GetLastWriteTimeUtc(saved) != last, 10, "the host saves again");
+                System.Threading.Thread.Sleep(50);
                 host.Stop();
                 host.Start();
                 using (HostClient client = host.Connect())
