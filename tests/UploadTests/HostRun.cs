@@ -90,7 +90,9 @@ namespace UploadTests
 
         public HostClient Connect()
         {
-            return new HostClient(Address, Port);
+            HostClient client = new HostClient(Address, Port);
+            client.HostOutput = () => Output;
+            return client;
         }
 
         public void Dispose()
@@ -111,6 +113,7 @@ namespace UploadTests
         public readonly Socket Socket;
         public readonly BlockingCollection<object> Received = new BlockingCollection<object>();
         public readonly List<object> Seen = new List<object>();
+        public Func<string> HostOutput = () => "";
 
         public HostClient(IPAddress address, int port)
         {
@@ -126,12 +129,24 @@ namespace UploadTests
         {
             try
             {
+                byte[] header = { 0, 1, 0, 0, 0, 255, 255, 255, 255 };
                 while (true)
                 {
-                    byte[] bytes = new byte[8192];
-                    if (Socket.Receive(bytes) == 0)
+                    byte[] bytes = new byte[65536];
+                    int length = Socket.Receive(bytes);
+                    if (length == 0)
                         break;
-                    Received.Add(ClientTransmission.DeserializeObject(bytes));
+                    // The host sends a packet a Send, padded with zeros; packets that one read
+                    // brings together are each taken, from their serialization headers.
+                    for (int i = 0; i + header.Length <= length; i++)
+                    {
+                        if (!header.Select((b, k) => bytes[i + k] == b).All(same => same))
+                            continue;
+                        byte[] packet = new byte[length - i];
+                        Array.Copy(bytes, i, packet, 0, packet.Length);
+                        try { Received.Add(ClientTransmission.DeserializeObject(packet)); }
+                        catch (Exception) { }
+                    }
                 }
             }
             catch (Exception)
@@ -170,7 +185,7 @@ namespace UploadTests
                     return (T)packet;
             }
             throw new TimeoutException("no " + typeof(T).Name + " came; seen: " +
-                string.Join(", ", Seen.GroupBy(p => p.ToString()).Select(g => g.Count() + " " + g.Key)));
+                string.Join(", ", Seen.GroupBy(p => p.ToString()).Select(g => g.Count() + " " + g.Key)) + "; the host said: " + HostOutput());
         }
 
         /// <summary>The next state the host broadcasts for the content, skipping repeats.</summary>

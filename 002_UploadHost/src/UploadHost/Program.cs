@@ -967,7 +967,7 @@ namespace UploadHost
                     for (int i = 0; i < ContentList.Count; i++)
                     {
                         Content content = ContentList[i];
-                        if (content.ParentID.Equals(id))
+                        if (content.ParentID.Equals(id) || ContentList.Exists(delegate(Content c) { return c.ID.Equals(content.ParentID) && c.ParentID.Equals(id); }))
                         {
                             AddContent_Packet ac = new AddContent_Packet();
                             ac.content = content;

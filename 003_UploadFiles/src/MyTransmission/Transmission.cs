@@ -117,6 +117,8 @@ namespace MyTransmission
                                                     ProtocolType.Tcp);
                 // 連上遠端主機
                 socketClient.Connect(ConnectedEP);
+                // 封包立即送出，不與下一個封包合併，因為主機一次 Receive 只讀一個封包
+                socketClient.NoDelay = true;
                 IsWait = false;
                 if (socketClient.Connected)
                 {
@@ -479,8 +481,8 @@ namespace MyTransmission
             byte[] bytesSend = new byte[8192];
             try
             {
-                // The resource node is sent before the task, and only when it has children. If it
-                // has none it is kept, not sent.
+                // The resource node is sent before the task, and only when it has children. Either
+                // way it is dropped with the task, so the next task makes its own.
                 if ((ResContent != null) && (ResContent.SubList.Count > 0))
                 {
                     bytesSend = SerializeObject(ResContent);
@@ -495,6 +497,7 @@ namespace MyTransmission
                 bytesSend = SerializeObject(NewTask);
                 Send(socketClient, bytesSend);
                 NewTask = null;
+                ResContent = null;
             }
             catch (System.Exception err) { throw err; }
         }

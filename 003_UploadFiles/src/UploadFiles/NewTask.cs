@@ -90,9 +90,11 @@ namespace UploadFiles {
                 this.cmb_DestName.Items.AddRange(Transmission.DestNameList);
             }
             if (ServerData != null) {
-                cmb_Server.DataSource = ServerData;
+                // The members go first: binding the source already raises SelectedIndexChanged,
+                // which reads SelectedValue as a StructServerPath.
                 cmb_Server.DisplayMember = "DataName";
                 cmb_Server.ValueMember = "DataValue";
+                cmb_Server.DataSource = ServerData;
                 // Binding a data source selects the first item; resetting to -1 leaves the server
                 // unchosen until the user picks one.
                 cmb_Server.SelectedIndex = -1;
@@ -915,7 +917,8 @@ namespace UploadFiles {
             // recomputed. Client rows and rows added by path keep the paths they were given.
             foreach (ListViewItem lvItem in lvw_UploadList.Items) {  
                 try {
-                    ContentType type = (ContentType)lvItem.Tag;
+                    // Rows added by path hold their source in Tag and are skipped like Other rows.
+                    ContentType type = lvItem.Tag is ContentType ? (ContentType)lvItem.Tag : ContentType.EM_OTHER;
                     if (type == ContentType.EM_OTHER || type == ContentType.EM_FULLCLIENT || type == ContentType.EM_SLIMCLIENT || type == ContentType.EM_CLIENTPATCH || type == ContentType.EM_OTHER)
                         continue;
                     lvItem.SubItems[1].Text = GetTaskSource(type);
@@ -955,7 +958,7 @@ namespace UploadFiles {
 
             foreach (ListViewItem lvItem in lvw_UploadList.Items) {
                 try {
-                    if ((ContentType)lvItem.Tag == type) {
+                    if (object.Equals(lvItem.Tag, type)) {
                         if (type == ContentType.EM_OTHER)
                             continue;
                         lvItem.SubItems[1].Text = source;
@@ -1022,7 +1025,7 @@ namespace UploadFiles {
         private void RemoveListViewItem(ContentType type) {
             foreach (ListViewItem lvItem in lvw_UploadList.Items) {
                 try {
-                    if ((ContentType)lvItem.Tag == type) {
+                    if (object.Equals(lvItem.Tag, type)) {
                         lvw_UploadList.Items.Remove(lvItem);
                         break;
                     }
@@ -1085,7 +1088,7 @@ namespace UploadFiles {
                 } else {
                     for (int i = 0; i < lvw_UploadList.Items.Count; i++) {
                         ListViewItem item = lvw_UploadList.Items[i];
-                        switch ((ContentType)item.Tag) {
+                        switch (item.Tag as ContentType?) {
                             case ContentType.EM_GLOBALDB:
                             case ContentType.EM_BINARY:
                             case ContentType.EM_DATAFDB:
