@@ -129,6 +129,18 @@ namespace UploadTests
         }
     }
 
+    /// <summary>
+    /// The client's window runs last: its receive thread reads the client's static socket, which
+    /// the other tests' senders set, for the rest of the run.
+    /// </summary>
+    public class ClientLast : ITestCollectionOrderer
+    {
+        public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> testCollections)
+        {
+            return testCollections.OrderBy(c => c.DisplayName.EndsWith(".ClientTests") ? 1 : 0);
+        }
+    }
+
     [TestCaseOrderer("UploadTests.ByName", "UploadTests")]
     public class ClientTests : IClassFixture<ClientRun>
     {
@@ -161,7 +173,10 @@ namespace UploadTests
         {
             string dir = run.Host.Dir;
             string server = dir + @"/ServerRoot\_TW\1.2.3\0101_1.2.3.4567";
-            // Sent through the main window's own connection, as its dialog does.
+            // Sent through the main window's own connection, as its dialog does: first a task
+            // without Resource parts, then one with them.
+            Form1.client.AddNewContent(ContentType.EM_OTHER, dir + @"\Tools", dir + @"\0101_Tools");
+            Form1.client.SendNewTask("TW", "0101_Tools");
             Form1.client.AddNewContent(ContentType.EM_BINARY, dir + "/Main/Binary", server + @"\Binary");
             Form1.client.AddNewContent(ContentType.EM_DATAFDB, dir + "/Main/Resource/fdb", server + @"\Resource\fdb");
             Form1.client.AddNewContent(ContentType.EM_WDB, dir + "/Main/Resource/wdb", server + @"\Resource\wdb");

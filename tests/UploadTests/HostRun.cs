@@ -13,6 +13,7 @@ using Xunit;
 using ClientTransmission = client::MyTransmission.Transmission;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: TestCollectionOrderer("UploadTests.ClientLast", "UploadTests")]
 
 namespace UploadTests
 {

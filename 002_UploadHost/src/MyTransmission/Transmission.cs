@@ -108,9 +108,6 @@ namespace MyTransmission
                 while (true)
                 {
                     Socket clientSocket = socketServer.Accept();
-                    // Each packet goes out at once instead of merging with the next one, since
-                    // the client reads one packet per Receive.
-                    clientSocket.NoDelay = true;
                     System.Threading.Thread rtThread = new System.Threading.Thread(ReceiveData);
                     rtThread.IsBackground = true;
                     rtThread.Start(clientSocket);

@@ -117,8 +117,6 @@ namespace MyTransmission
                                                     ProtocolType.Tcp);
                 // 連上遠端主機
                 socketClient.Connect(ConnectedEP);
-                // 封包立即送出，不與下一個封包合併，因為主機一次 Receive 只讀一個封包
-                socketClient.NoDelay = true;
                 IsWait = false;
                 if (socketClient.Connected)
                 {
