@@ -240,6 +240,7 @@ namespace UploadTests
             Assert.False(run.Ui(() => dialog.Visible));
             run.WaitForRows(r => r.Any(x => x.StartsWith("1|Full Client|")) && r.Any(x => x.StartsWith("2|model.fdb|")) && !r.Any(x => x.StartsWith("1|Slim Client|")),
                 "the sent task shows in the main window");
+            Assert.DoesNotContain(run.Rows(), r => r.Contains("0101_"));
         }
 
         [Fact]

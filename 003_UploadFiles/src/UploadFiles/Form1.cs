@@ -792,6 +792,8 @@ namespace UploadFiles
                         if (obj is UploadTask)
                         {
                             UploadTask task = (UploadTask)obj;
+                            // 移除的任務不再由 AddTaskView 加回
+                            TaskList.RemoveAll(delegate(UploadTask t) { return t.ID.Equals(task.ID); });
 
                             for (int i = 0; i < this.treeListView1.Nodes.Count; i++)
                             {
