@@ -109,7 +109,7 @@ namespace UploadTests
         {
             List<string> rows = null;
             try { Wait.Until(() => condition(rows = Rows()), seconds, what); }
-            catch (TimeoutException e) { throw new TimeoutException(e.Message + "; the tree: " + string.Join(" / ", rows)); }
+            catch (TimeoutException e) { throw new TimeoutException(e.Message + "; the tree: " + string.Join(" / ", rows) + "; the host said: " + Host.Output); }
         }
 
         public void Dispose()
@@ -166,6 +166,12 @@ namespace UploadTests
             Assert.True(run.Ui(() => ClientRun.Field<ToolStripMenuItem>(run.Form, "tsmi_NewTask").Enabled));
             Wait.Until(() => client::MyTransmission.Transmission.DestNameList != null && NewTask.ServerData != null && NewTask.ServerData.Count == 2, 20, "the settings arrive");
             Assert.Equal(run.Host.Dir + "/ClientRoot", client::MyTransmission.Transmission.ClientRootDir);
+
+            // A host that goes away and comes back is connected to again.
+            run.Host.Stop();
+            Wait.Until(() => Title == "上傳工具 - 連線中", 20, "the title says the host went away");
+            run.Host.Start();
+            try { Wait.Until(() => Title == "上傳工具 - 已連線", 20, "the title says connected again"); } catch (TimeoutException e) { throw new Exception(Title + run.Host.Output, e); }
         }
 
         [Fact]
@@ -177,6 +183,7 @@ namespace UploadTests
             // without Resource parts, then one with them.
             Form1.client.AddNewContent(ContentType.EM_OTHER, dir + @"\Tools", dir + @"\0101_Tools");
             Form1.client.SendNewTask("TW", "0101_Tools");
+            run.WaitForRows(rows => rows.Any(r => r.StartsWith("1|其它|")), "the first task shows");
             Form1.client.AddNewContent(ContentType.EM_BINARY, dir + "/Main/Binary", server + @"\Binary");
             Form1.client.AddNewContent(ContentType.EM_DATAFDB, dir + "/Main/Resource/fdb", server + @"\Resource\fdb");
             Form1.client.AddNewContent(ContentType.EM_WDB, dir + "/Main/Resource/wdb", server + @"\Resource\wdb");

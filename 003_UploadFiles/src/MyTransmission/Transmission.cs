@@ -174,7 +174,10 @@ namespace MyTransmission
                         // reply that is larger, or split across reads, fails to deserialize, and
                         // the loop only logs it and goes on.
                         byte[] bytesReceive = new byte[8192];
-                        socketClient.Receive(bytesReceive);
+                        // 主機關閉連線時 Receive 讀到 0 位元組：關閉 socket，Connected 才會變成
+                        // false，計時器才會重新連線
+                        if (socketClient.Receive(bytesReceive) == 0)
+                            socketClient.Close();
 
                         ProcessPacket(socketClient, DeserializeObject(bytesReceive));
                     }
