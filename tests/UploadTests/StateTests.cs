@@ -64,8 +64,9 @@ namespace UploadTests
                     DateTime.Now.AddDays(-7).ToString("yyyy-MM-dd") + "\t" + old + Environment.NewLine + keep + Environment.NewLine);
                 host.Start();
                 Wait.Until(() => !Directory.Exists(old), 10, "the old folder is deleted");
+                Wait.Until(() => File.Exists(host.Dir + "/WillDelete.txt") && File.ReadAllLines(host.Dir + "/WillDelete.txt").SequenceEqual(new[] { keep }),
+                    10, "the list keeps only the recent line");
                 Assert.True(Directory.Exists(recent));
-                Assert.Equal(new[] { keep }, File.ReadAllLines(host.Dir + "/WillDelete.txt"));
             }
         }
     }
