@@ -109,7 +109,7 @@ namespace UploadTests
         {
             List<string> rows = null;
             try { Wait.Until(() => condition(rows = Rows()), seconds, what); }
-            catch (TimeoutException e) { throw new TimeoutException(e.Message + "; the tree: " + string.Join(" / ", rows) + "; the host said: " + Host.Output); }
+            catch (TimeoutException e) { throw new TimeoutException(e.Message + "; the tree: " + string.Join(" / ", rows)); }
         }
 
         public void Dispose()
@@ -171,7 +171,7 @@ namespace UploadTests
             run.Host.Stop();
             Wait.Until(() => Title == "上傳工具 - 連線中", 20, "the title says the host went away");
             run.Host.Start();
-            try { Wait.Until(() => Title == "上傳工具 - 已連線", 20, "the title says connected again"); } catch (TimeoutException e) { throw new Exception(Title + run.Host.Output, e); }
+            Wait.Until(() => Title == "上傳工具 - 已連線", 20, "the title says connected again");
         }
 
         [Fact]

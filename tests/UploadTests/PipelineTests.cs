@@ -61,8 +61,7 @@ namespace UploadTests
                     Row(ContentType.EM_MODELFDB, dir + "/Main/Resource/fdb", Server + @"\Resource\fdb"),
                     Row(ContentType.EM_WDB, dir + "/Main/Resource/wdb", Server + @"\Resource\wdb"),
                     Row(ContentType.EM_OTHER, dir + @"\Tools", dir + @"\1214_Tools"));
-                try { client.Next<RemoveNode_Packet>(p => p.obj is UploadTask && ((UploadTask)p.obj).ID == TaskId, 60); }
-                catch (Exception e) { throw new Exception(Host.Output, e); }
+                client.Next<RemoveNode_Packet>(p => p.obj is UploadTask && ((UploadTask)p.obj).ID == TaskId, 60);
                 Packets = client.Seen;
             }
         }
