@@ -202,6 +202,9 @@ namespace UploadTests
             string dir = run.Host.Dir;
             string folder = DateTime.Now.ToString("MMdd") + "_" + run.Version;
             Directory.CreateDirectory(dir + "/ServerRoot/_TW/1.2.3/" + folder);
+            // A dialog opened and closed before is no longer told of the host's answer.
+            run.Ui(() => ClientRun.Field<ToolStripMenuItem>(run.Form, "tsmi_NewTask").PerformClick());
+            run.Ui(() => ClientRun.Field<NewTask>(run.Form, "NewTaskForm").Close());
             run.Ui(() => ClientRun.Field<ToolStripMenuItem>(run.Form, "tsmi_NewTask").PerformClick());
             NewTask dialog = run.Ui(() => ClientRun.Field<NewTask>(run.Form, "NewTaskForm"));
             Func<string, Control> control = name => ClientRun.Field<Control>(dialog, name);

@@ -1148,6 +1148,7 @@ namespace UploadFiles {
         #endregion
 
         protected override void Dispose(bool disposing) {
+            UpdateUploadDir -= new UpdateUploadDirNameEventHandler(OnUpdateUploadDir);
             if (disposing && (components != null)) {
                 components.Dispose();
             }
