@@ -161,5 +161,21 @@ namespace UploadTests
                 Assert.Throws<TimeoutException>(() => client.Next<AddTask_Packet>(null, 3));
             }
         }
+
+        [Fact]
+        public void EachFinishedTaskListIsPutAsideUnderItsOwnName()
+        {
+            Func<int> lists = () => Directory.GetFiles(run.Host.Dir + "/Tasks", "* *_Tasks.dat").Length;
+            Wait.Until(() => lists() == 1, 5, "the finished task list is put aside");
+            // A second task that ends in the same minute as the first.
+            using (HostClient client = run.Host.Connect())
+            {
+                client.Send(new RequestSetting_Packet());
+                client.Next<ReturnServerList_Packet>(p => p.LocalServerName == "Test");
+                Guid id = client.SendTask("TW", Row(ContentType.EM_OTHER, run.Host.Dir + @"\Tools", run.Host.Dir + @"\Again_Tools"));
+                client.Next<RemoveNode_Packet>(p => p.obj is UploadTask && ((UploadTask)p.obj).ID == id, 60);
+            }
+            Wait.Until(() => lists() == 2, 5, "the second task list is put aside too");
+        }
     }
 }

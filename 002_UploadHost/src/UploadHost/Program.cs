@@ -234,9 +234,9 @@ namespace UploadHost
                 if (TaskList.Count == 0)
                 {
                     if (File.Exists(@".\Tasks\_Tasks.dat"))
-                        File.Move(@".\Tasks\_Tasks.dat", string.Format(@".\Tasks\{0}_Tasks.dat", DateTime.Now.ToString("MM-dd hhmm")));
+                        File.Move(@".\Tasks\_Tasks.dat", string.Format(@".\Tasks\{0}_Tasks.dat", DateTime.Now.ToString("MM-dd hhmmss")));
                     if (File.Exists(@".\Tasks\_Conts.dat"))
-                        File.Move(@".\Tasks\_Conts.dat", string.Format(@".\Tasks\{0}_Conts.dat", DateTime.Now.ToString("MM-dd hhmm")));
+                        File.Move(@".\Tasks\_Conts.dat", string.Format(@".\Tasks\{0}_Conts.dat", DateTime.Now.ToString("MM-dd hhmmss")));
                     return;
                 }
                 SerializeList(typeof(List<UploadTask>), TaskList);
