@@ -110,7 +110,7 @@ namespace UploadTests
     {
         // One sender for the whole run, as the client has one: a Transmission that is collected
         // closes the static socket in its finalizer.
-        private static readonly ClientTransmission Sender = new ClientTransmission("127.0.0.1", 1);
+        public static readonly ClientTransmission Sender = new ClientTransmission("127.0.0.1", 1);
         public readonly Socket Socket;
         public readonly BlockingCollection<object> Received = new BlockingCollection<object>();
         public readonly List<object> Seen = new List<object>();
@@ -130,25 +130,10 @@ namespace UploadTests
         {
             try
             {
-                byte[] header = { 0, 1, 0, 0, 0, 255, 255, 255, 255 };
+                // Each packet is read whole from the connection, as the client reads it.
+                NetworkStream stream = new NetworkStream(Socket);
                 while (true)
-                {
-                    byte[] bytes = new byte[65536];
-                    int length = Socket.Receive(bytes);
-                    if (length == 0)
-                        break;
-                    // The host sends a packet a Send, padded with zeros; packets that one read
-                    // brings together are each taken, from their serialization headers.
-                    for (int i = 0; i + header.Length <= length; i++)
-                    {
-                        if (!header.Select((b, k) => bytes[i + k] == b).All(same => same))
-                            continue;
-                        byte[] packet = new byte[length - i];
-                        Array.Copy(bytes, i, packet, 0, packet.Length);
-                        try { Received.Add(ClientTransmission.DeserializeObject(packet)); }
-                        catch (Exception) { }
-                    }
-                }
+                    Received.Add(ClientTransmission.DeserializeObject(stream));
             }
             catch (Exception)
             {

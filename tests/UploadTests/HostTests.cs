@@ -1,7 +1,10 @@
+extern alias client;
 extern alias host;
 using System;
 using System.IO;
 using System.Linq;
+using System.Net.Sockets;
+using System.Threading;
 using MyPacket;
 using Xunit;
 using static UploadTests.Temp;
@@ -37,9 +40,20 @@ namespace UploadTests
             using (HostRun host = HostRun.Create("TW,JP"))
             {
                 host.Start();
+                // A client that asks and goes without reading the answer resets its connection.
+                using (Socket gone = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp))
+                {
+                    gone.Connect(HostRun.Address, host.Port);
+                    gone.Send(client::MyTransmission.Transmission.SerializeObject(new RequestSetting_Packet()));
+                    Thread.Sleep(300);
+                }
                 using (HostClient client = host.Connect())
                 {
-                    client.Send(new RequestSetting_Packet());
+                    // The request arrives in two pieces, as TCP may hand it over.
+                    byte[] request = client::MyTransmission.Transmission.SerializeObject(new RequestSetting_Packet());
+                    client.Socket.Send(request, 0, 20, SocketFlags.None);
+                    Thread.Sleep(300);
+                    client.Socket.Send(request, 20, request.Length - 20, SocketFlags.None);
                     ReturnInitailData_Packet data = client.Next<ReturnInitailData_Packet>();
                     Assert.Equal(host.Dir + "/ClientRoot", data.ClientRootDir);
                     Assert.Equal(host.Dir + "/ServerRoot", data.ServerRootDir);
@@ -89,6 +103,13 @@ namespace UploadTests
                     check.FolderPath = host.Dir + @"/ServerRoot\_TW\1.2.3\1214_1.2.3.4567(bi)";
                     client.Send(check);
                     Assert.Equal("1214_1.2.3.4567(bi)-2", client.Next<ReturnCorrectFolderName_Packet>().FolderName);
+
+                    // A folder named like the folder it is in.
+                    Directory.CreateDirectory(Path.Combine(version, "1.2.3"));
+                    Directory.CreateDirectory(Path.Combine(version, "1.2.3-1"));
+                    check.FolderPath = host.Dir + @"/ServerRoot\_TW\1.2.3\1.2.3";
+                    client.Send(check);
+                    Assert.Equal("1.2.3-2", client.Next<ReturnCorrectFolderName_Packet>().FolderName);
                 }
             }
         }

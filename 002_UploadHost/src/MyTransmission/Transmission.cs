@@ -125,39 +125,46 @@ namespace MyTransmission
         private void ReceiveData(object obj)
         {
             Socket clientSocket = (Socket)obj;
+            // 連線被重設後就讀不到對方位址，先記下來
+            IPAddress clientAddress = ((IPEndPoint)(clientSocket.RemoteEndPoint)).Address;
             while (true)
             {
                 try
                 {
                     #region Receive
-                    byte[] bytesReceive = new byte[8192];
-                    clientSocket.Receive(bytesReceive);
+                    // 一次讀出一個完整的封包：BinaryFormatter 直接從連線讀取，不受封包大小與 TCP 分段影響
+                    object packet = DeserializeObject(new NetworkStream(clientSocket));
                     int index = -1;
 
-                    index = SocketList.FindIndex(
-                        new Predicate<Socket>(
-                            delegate(Socket s) { return s.RemoteEndPoint.Equals(clientSocket.RemoteEndPoint); }));
+                    lock (thisLock)
+                    {
+                        index = SocketList.FindIndex(
+                            new Predicate<Socket>(
+                                delegate(Socket s) { return s.RemoteEndPoint.Equals(clientSocket.RemoteEndPoint); }));
 
-                    if (index < 0)
-                    {
-                        SocketList.Add(clientSocket);
-                    }
-                    else
-                    {
-                        SocketList.RemoveAt(index);
-                        SocketList.Add(clientSocket);
+                        if (index < 0)
+                        {
+                            SocketList.Add(clientSocket);
+                        }
+                        else
+                        {
+                            SocketList.RemoveAt(index);
+                            SocketList.Add(clientSocket);
+                        }
                     }
                     #endregion
-                    ProcessPacket(clientSocket, DeserializeObject(bytesReceive));
+                    ProcessPacket(clientSocket, packet);
                 }
                 catch (Exception ex)
                 {
                     Console.WriteLine(string.Format("{0}\tIP : {1} is disconnected.\r\nError : {2}",
                         DateTime.Now.ToString("MM-dd hh:mm:ss"),
-                        ((IPEndPoint)(clientSocket.RemoteEndPoint)).Address,
+                        clientAddress,
                         ex.Message));
-                    SocketList.Remove(clientSocket);
-                    clientSocket.Shutdown(SocketShutdown.Both);
+                    lock (thisLock)
+                        SocketList.Remove(clientSocket);
+                    if (clientSocket.Connected)     //被重設的連線已無法 Shutdown
+                        clientSocket.Shutdown(SocketShutdown.Both);
                     clientSocket.Close();
                     System.Threading.Thread.CurrentThread.Abort();
                 }
@@ -209,18 +216,16 @@ namespace MyTransmission
             IFormatter formatter = new BinaryFormatter();
             MemoryStream memBuf = new MemoryStream();
             formatter.Serialize(memBuf, obj);
-            byte[] buffer = memBuf.GetBuffer();
+            byte[] buffer = memBuf.ToArray();
             memBuf.Close();
             return buffer;
         }
 
-        public static object DeserializeObject(byte[] buf)
+        public static object DeserializeObject(Stream stream)
         {
             IFormatter formatter = new BinaryFormatter();
             formatter.Binder = new PacketBinder();
-            MemoryStream memBuf = new MemoryStream(buf);
-            object obj = formatter.Deserialize(memBuf);
-            memBuf.Close();
+            object obj = formatter.Deserialize(stream);
             return obj;
         }
 
@@ -236,6 +241,7 @@ namespace MyTransmission
                 throw new SerializationException("Type not allowed: " + typeName);
             }
 
+            // 只接受封包型別，以及封包欄位用到的基本型別、string、Guid 與其 List
             private static bool IsAllowed(Type type)
             {
                 if (type.IsArray)
@@ -246,12 +252,11 @@ namespace MyTransmission
                 {
                     return true;
                 }
-                if (type.Assembly != typeof(object).Assembly || typeof(Delegate).IsAssignableFrom(type))
+                if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
                 {
-                    return false;
+                    return IsAllowed(type.GetGenericArguments()[0]);
                 }
-                return (type.Namespace == "System" && type.Name != "DelegateSerializationHolder")
-                    || type.Namespace == "System.Collections.Generic";
+                return type.IsPrimitive || type == typeof(string) || type == typeof(Guid);
             }
         }
 
@@ -291,7 +296,7 @@ namespace MyTransmission
                 }
                 CheckUploadFolder_Packet uFolder = (CheckUploadFolder_Packet)obj;
                 string originalFolderName = uFolder.FolderPath.Substring(uFolder.FolderPath.LastIndexOf('\\') + 1);
-                string destPath = uFolder.FolderPath.Replace(originalFolderName, string.Empty);
+                string destPath = uFolder.FolderPath.Substring(0, uFolder.FolderPath.LastIndexOf('\\') + 1);
                 string destFolderName = string.Empty;
                 using (MyLogon.UserLogon uLogon = new MyLogon.UserLogon()) //Logon Network
                 {

@@ -106,6 +106,7 @@ namespace MyTransmission
                         {
                             IsWait = false;
                             Conntected = false;
+                            socketClient.Close();
                             socketClient = null;
                             return false;
                         }
@@ -145,14 +146,15 @@ namespace MyTransmission
                 if (socket == null)
                     return;
                 socket.Send(bytesSend, bytesSend.Length, SocketFlags.None);
-                // The pause keeps packets sent one after another from arriving in the same Receive
-                // call. The receiver reads one packet per call.
+                // The pause spaces out packets sent one after another.
                 Thread.Sleep(30);
             }
             catch (System.Exception e)
             {
                 IsWait = false;
                 Console.WriteLine(e.Message);
+                // 送不出去就讓呼叫者知道，待送的任務不會被當成已送出而清掉
+                throw e;
             }
         }
 
@@ -170,22 +172,19 @@ namespace MyTransmission
 
                     if (socketClient.Connected)
                     {
-                        // Each Receive call is read as one whole packet of at most 8192 bytes. A
-                        // reply that is larger, or split across reads, fails to deserialize, and
-                        // the loop only logs it and goes on.
-                        byte[] bytesReceive = new byte[8192];
-                        // 主機關閉連線時 Receive 讀到 0 位元組：關閉 socket，Connected 才會變成
-                        // false，計時器才會重新連線
-                        if (socketClient.Receive(bytesReceive) == 0)
-                            socketClient.Close();
-
-                        ProcessPacket(socketClient, DeserializeObject(bytesReceive));
+                        // Each packet is read whole, straight from the connection: its size and
+                        // how TCP splits or joins it do not matter.
+                        ProcessPacket(socketClient, DeserializeObject(new NetworkStream(socketClient)));
                     }
                 }
                 catch (System.Exception e)
                 {
                     Console.WriteLine(e.Message);
                     IsWait = false;
+                    // 讀不到完整封包（例如主機關閉連線）：關閉 socket，Connected 才會變成 false，
+                    // 計時器才會重新連線
+                    if (socketClient != null)
+                        socketClient.Close();
                 }
             }
 
@@ -258,7 +257,7 @@ namespace MyTransmission
             MemoryStream stream = new MemoryStream();
             format.Serialize(stream, obj);
             // 將轉換的物件結果儲存到 byte 陣列中
-            byte[] objectBytes = stream.GetBuffer();
+            byte[] objectBytes = stream.ToArray();
 
             stream.Close();
 
@@ -266,21 +265,20 @@ namespace MyTransmission
         }
 
         /// <summary>
-        /// 將 byte[] 陣列轉換成物件
+        /// 從資料流讀出一個封包並轉換成物件
         /// </summary>
-        /// <param name="buf"></param>
+        /// <param name="stream"></param>
         /// <returns></returns>
-        static public object DeserializeObject(byte[] buf)
+        static public object DeserializeObject(Stream stream)
         {
             // 將讀取到封包轉成物件並回傳
             IFormatter format = new BinaryFormatter();
             // Only packet types and plain System or System.Collections.Generic types from mscorlib
             // may be bound, so a reply cannot make the formatter build any other type. A type that
-            // is refused throws SerializationException, which the receive loop catches and logs.
+            // is refused throws SerializationException; the receive loop logs it and closes the
+            // connection.
             format.Binder = new PacketBinder();
-            MemoryStream stream = new MemoryStream(buf);
             object obj = (object)format.Deserialize(stream);
-            stream.Close();
 
             return obj;
         }
@@ -375,14 +373,14 @@ namespace MyTransmission
             byte[] bytesSend = new byte[8192];
             try
             {
-                bytesSend = SerializeObject(rs);
-                Send(socketClient, bytesSend);
-                // The server list is cleared here because the reply to this request fills it again
-                // through AddComboBoxData.
+                // The server list is cleared before the request goes out, because the reply to it
+                // fills the list again through AddComboBoxData.
                 if (UploadFiles.NewTask.ServerData == null)
                     UploadFiles.NewTask.ServerData = new List<ComboBoxData>();
                 else if (UploadFiles.NewTask.ServerData.Count > 0)
                     UploadFiles.NewTask.ServerData.Clear();
+                bytesSend = SerializeObject(rs);
+                Send(socketClient, bytesSend);
             }
             catch (System.Exception err) { throw err; }
         }
