@@ -8,8 +8,9 @@ using static UploadTests.Temp;
 namespace UploadTests
 {
     /// <summary>
-    /// Two tasks whose items fail at each stage: a missing database, missing sources, a refused
-    /// upload (the TW server is read-only), and a country (JP) that FTPList.ini does not name.
+    /// Two tasks whose items fail at each stage: a missing database, missing sources, nothing for
+    /// WinRAR to add, a refused upload (the TW server is read-only), and a country (JP) that
+    /// FTPList.ini does not name.
     /// </summary>
     public sealed class ErrorRun : IDisposable
     {
@@ -23,6 +24,8 @@ namespace UploadTests
             string dir = Host.Dir;
             Directory.CreateDirectory(dir + "/Tools");
             File.WriteAllText(dir + "/Tools/tool.txt", "tool");
+            Directory.CreateDirectory(dir + "/Empty/Binary");
+            File.WriteAllText(dir + "/Empty/Binary/readme.txt", "no programs");
             File.WriteAllText(dir + "/SQL/Other.mdf", "another database");
             Host.Start();
             Client = Host.Connect();
@@ -36,7 +39,8 @@ namespace UploadTests
                 Row(ContentType.EM_DATAFDB, dir + "/Main/Resource/fdb", server + @"\Resource\fdb"),
                 Row(ContentType.EM_OTHER, dir + @"\Tools", dir + @"\1214_Tools"));
             Client.Next<FinishAddNodes_Packet>();
-            Client.SendTask("JP", Row(ContentType.EM_OTHER, dir + @"\Tools", dir + @"\JP_Tools"));
+            Client.SendTask("JP", Row(ContentType.EM_OTHER, dir + @"\Tools", dir + @"\JP_Tools"),
+                Row(ContentType.EM_BINARY, dir + "/Empty/Binary", dir + @"\JP\Binary"));
         }
 
         public void Dispose()
@@ -56,11 +60,11 @@ namespace UploadTests
             this.run = run;
         }
 
-        private Content Reaches(ContentType type, ProgressStatus status)
+        private Content Reaches(ContentType type, ProgressStatus status, string dest = "1214_")
         {
             Content seen = null;
             Wait.Until(() => (seen = run.Client.Seen.Concat(run.Client.Received.ToArray()).OfType<UpdateTaskView_Packet>()
-                .Select(p => p.obj as Content).LastOrDefault(c => c != null && c.Type == type && c.Dest.Contains(@"1214_"))) != null
+                .Select(p => p.obj as Content).LastOrDefault(c => c != null && c.Type == type && c.Dest.Contains(dest))) != null
                 && seen.Status == status, 30, type + " reaches " + status);
             return seen;
         }
@@ -85,6 +89,10 @@ namespace UploadTests
         public void FailedCompressGivesCompressError()
         {
             Reaches(ContentType.EM_FULLCLIENT, ProgressStatus.EM_COMPRESS_ERROR);
+            // WinRAR has nothing to add from a copied Binary folder without programs: no archive,
+            // and the folder is kept.
+            Reaches(ContentType.EM_BINARY, ProgressStatus.EM_COMPRESS_ERROR, @"\JP\Binary");
+            Assert.True(Directory.Exists(run.Host.Dir + "/JP/Binary"));
         }
 
         [Fact]

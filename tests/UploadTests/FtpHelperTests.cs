@@ -34,6 +34,10 @@ namespace UploadTests
 
                 Assert.True((bool)call("Remove", new object[] { "a.zip" }));
                 Assert.False(File.Exists(server.Root + "/Patch/a.zip"));
+
+                File.WriteAllText(local + "/b.zip", "upload");
+                Assert.True((bool)call("Upload", new object[] { "Up", local + "/b.zip" }));
+                Assert.Equal("upload", File.ReadAllText(server.Root + "/Patch/Up/b.zip"));
             }
         }
     }

@@ -46,6 +46,17 @@ namespace UploadTests
                 }
                 Assert.Single(Directory.GetFiles(host.Dir + "/Tasks", "* *_Tasks.dat"));
                 Assert.Single(Directory.GetFiles(host.Dir + "/Tasks", "* *_Conts.dat"));
+
+                // A third start right after the second reads the list as the second did.
+                Wait.Until(() => File.Exists(saved), 10, "the host saves the restored list");
+                host.Stop();
+                host.Start();
+                using (HostClient client = host.Connect())
+                {
+                    client.Send(new RequestCurrentTasks_Packet());
+                    Assert.Equal(id, client.Next<AddTask_Packet>().Task.ID);
+                    Assert.Equal(ProgressStatus.EM_NOTUPLOAD, client.Next<AddContent_Packet>().content.Status);
+                }
             }
         }
 

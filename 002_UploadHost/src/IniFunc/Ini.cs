@@ -38,8 +38,7 @@ namespace IniFunc
         }
 
         /// <summary>
-        /// Returns -1 and null sections when the file has no sections or cannot be read. On that
-        /// path the buffer is never freed.
+        /// Returns -1 and null sections when the file has no sections or cannot be read.
         /// </summary>
         public static int GetAllSectionNames(out string[] sections)
         {
@@ -49,6 +48,7 @@ namespace IniFunc
 
             if (rc == 0)
             {
+                Marshal.FreeCoTaskMem(buffer);
                 sections = null;
                 return -1;
             }

@@ -28,7 +28,7 @@ namespace MyCompress
 
         /// <summary>
         /// Returns the archive path it built; if the source is missing it shows a message and
-        /// returns DestPath unchanged, so callers cannot tell failure from the output of this call.
+        /// throws, so the caller's catch marks the item as failed.
         /// </summary>
         public string CheckDir_Compress()
         {
@@ -49,7 +49,7 @@ namespace MyCompress
             else
             {
                 MessageBox.Show(string.Format("{0} 目錄不存在", this.SourcePath));
-                return this.DestPath;
+                throw new DirectoryNotFoundException(string.Format("{0} 目錄不存在", this.SourcePath));
             }
 
             try
@@ -92,9 +92,12 @@ namespace MyCompress
 
                     if (this.RAR(this.SourcePath, this.DestPath, Dest, false) && this.DoDelete)
                     {
-                        // Directory.Delete only handles folders, so a single-file source that
-                        // reaches this line throws instead of being deleted.
-                        System.IO.Directory.Delete(this.SourcePath, true);
+                        // The source goes only once WinRAR reports success; a file source is
+                        // deleted as a file.
+                        if (File.Exists(this.SourcePath))
+                            File.Delete(this.SourcePath);
+                        else
+                            System.IO.Directory.Delete(this.SourcePath, true);
                     }
                 }
                 return Dest;
@@ -106,8 +109,8 @@ namespace MyCompress
         }
 
         /// <summary>
-        /// The return value is true once WinRAR has exited, whatever its exit code, so a failed
-        /// compression still returns true.
+        /// The return value is true once WinRAR has exited with exit code 0; any other exit code
+        /// returns false.
         /// </summary>
         public bool RAR(string source, string rarPath, string rarName, bool isCut)
         {
@@ -124,10 +127,10 @@ namespace MyCompress
                 }
                 // When the archive sits in the same parent folder as the source and the source has
                 // subfolders, -ap prefixes paths inside the archive with the archive's base name.
-                // GetDirectories throws if the source is a file in that folder.
+                // A file source has no subfolders.
                 if (rarName.Substring(0, rarName.LastIndexOf('\\') + 1).CompareTo(source.Substring(0, source.TrimEnd('\\').LastIndexOf('\\') + 1)) == 0)
                 {
-                    if (System.IO.Directory.GetDirectories(source).Length > 0)
+                    if (System.IO.Directory.Exists(source) && System.IO.Directory.GetDirectories(source).Length > 0)
                     {
                         arg = "-ap" + System.IO.Path.GetFileNameWithoutExtension(rarName);
                     }
@@ -158,7 +161,7 @@ namespace MyCompress
                 fileCompress.WaitForExit();
                 if (fileCompress.HasExited)
                 {
-                    bl = true;
+                    bl = fileCompress.ExitCode == 0;
                 }
                 fileCompress.Close();
             }

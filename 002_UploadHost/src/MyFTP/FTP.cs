@@ -46,6 +46,11 @@ namespace MyFTP
             ftpDir = string.IsNullOrEmpty(dir) ? "/" : dir;
             ftpPort = port;
             ftpPassive = passive;
+
+            //設定計時
+            timer = new System.Timers.Timer(1000);
+            timer.Enabled = false;
+            timer.Elapsed += new System.Timers.ElapsedEventHandler(timer_Elapsed);
         }
 
         //初始化
@@ -201,6 +206,8 @@ namespace MyFTP
             }
             catch (Exception ex)
             {
+                if (outputStream != null)
+                    outputStream.Close();
                 throw ex;
             }
         }
@@ -305,10 +312,10 @@ namespace MyFTP
         {
             FileInfo fileInfo = new FileInfo(filename);
             FtpWebRequest request;
-            FileStream fs = fileInfo.OpenRead();
 
             dir = Path.Combine(ftpDir, dir).Replace("\\", "/");
             this.CreateDir(dir);
+            FileStream fs = fileInfo.OpenRead();
 
             try
             {
@@ -366,6 +373,7 @@ namespace MyFTP
             }
             catch (Exception e)
             {
+                timer.Stop();
                 fs.Close();
                 throw e;
             }

@@ -53,6 +53,7 @@ namespace MyLogon
                 // assign the thread to the new user context
                 WindowsIdentity windowsIdentity = new WindowsIdentity(dupToken);
                 this.impersonationContext = windowsIdentity.Impersonate();
+                windowsIdentity.Dispose();
 
                 if (impersonationContext != null)
                 {
@@ -95,6 +96,7 @@ namespace MyLogon
                 // assign the thread to the new user context
                 WindowsIdentity windowsIdentity = new WindowsIdentity(dupToken);
                 this.impersonationContext = windowsIdentity.Impersonate();
+                windowsIdentity.Dispose();
 
                 if (this.impersonationContext != null)
                 {

@@ -77,6 +77,7 @@ namespace UploadHost
                                 catch (Exception ex)
                                 {
                                     Log.AddMessage(ex.Message);
+                                    sw.Write(str + System.Environment.NewLine);    //删除失败的留待下次再删
                                 }
                             }
                         }

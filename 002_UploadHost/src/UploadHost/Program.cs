@@ -26,6 +26,8 @@ namespace UploadHost
 
         public static string DBServer;  //开发服务器
         public static string DBPath;   //备份路径
+        public static string DBUser;   //备份帐号
+        public static string DBPassword;
 
         public static List<StructFTPInfo> FTPInfoList;
         public static List<StructUpload> UploadList;    //上载列表
@@ -74,6 +76,8 @@ namespace UploadHost
 
                 DBServer = IniFunc.Ini.Read("BOOT", "DBServer", "");
                 DBPath = IniFunc.Ini.Read("BOOT", "DBPath", "");
+                DBUser = IniFunc.Ini.Read("BOOT", "DBUser", "");
+                DBPassword = IniFunc.Ini.Read("BOOT", "DBPassword", "");
 
                 host = new Transmission(Port);
                 Transmission.ClientRootDir = ClientRootDir;
@@ -143,16 +147,16 @@ namespace UploadHost
                     string contPath = @".\Tasks\_Conts.dat";
                     if (File.Exists(taskPath))
                     {
-                        List<UploadTask> readTaskList = (List<UploadTask>)DeserializeList(typeof(List<UploadTask>), taskPath);
+                        List<UploadTask> readTaskList = (List<UploadTask>)DeserializeList(typeof(List<UploadTask>), taskPath) ?? new List<UploadTask>();
                         for (int i = 0; i < readTaskList.Count; i++)
                             readTaskList[i].Paused = true;   //初始化数据不能马上回复下载
 
                         TaskList = readTaskList;
-                        File.Move(taskPath, string.Format(@".\Tasks\{0}_Tasks.dat", DateTime.Now.ToString("MM-dd hhmm")));
+                        File.Move(taskPath, string.Format(@".\Tasks\{0}_Tasks.dat", DateTime.Now.ToString("MM-dd HHmmssfff")));
                     }
                     if (File.Exists(contPath))
                     {
-                        List<Content> readContList = (List<Content>)DeserializeList(typeof(List<Content>), contPath);
+                        List<Content> readContList = (List<Content>)DeserializeList(typeof(List<Content>), contPath) ?? new List<Content>();
                         for (int i = 0; i < readContList.Count; i++)
                         {
                             switch (readContList[i].Status)
@@ -174,7 +178,7 @@ namespace UploadHost
                         }
 
                         ContentList = readContList;
-                        File.Move(contPath, string.Format(@".\Tasks\{0}_Conts.dat", DateTime.Now.ToString("MM-dd hhmm")));
+                        File.Move(contPath, string.Format(@".\Tasks\{0}_Conts.dat", DateTime.Now.ToString("MM-dd HHmmssfff")));
                     }
                 }
                 #endregion
@@ -234,9 +238,9 @@ namespace UploadHost
                 if (TaskList.Count == 0)
                 {
                     if (File.Exists(@".\Tasks\_Tasks.dat"))
-                        File.Move(@".\Tasks\_Tasks.dat", string.Format(@".\Tasks\{0}_Tasks.dat", DateTime.Now.ToString("MM-dd hhmmss")));
+                        File.Move(@".\Tasks\_Tasks.dat", string.Format(@".\Tasks\{0}_Tasks.dat", DateTime.Now.ToString("MM-dd HHmmssfff")));
                     if (File.Exists(@".\Tasks\_Conts.dat"))
-                        File.Move(@".\Tasks\_Conts.dat", string.Format(@".\Tasks\{0}_Conts.dat", DateTime.Now.ToString("MM-dd hhmmss")));
+                        File.Move(@".\Tasks\_Conts.dat", string.Format(@".\Tasks\{0}_Conts.dat", DateTime.Now.ToString("MM-dd HHmmssfff")));
                     return;
                 }
                 SerializeList(typeof(List<UploadTask>), TaskList);
@@ -283,6 +287,7 @@ namespace UploadHost
                             }
                             RemoveNode(TaskList[i]);
                             TaskList.RemoveAt(i);
+                            i--;
                         }
                         continue;
                     }
@@ -432,7 +437,7 @@ namespace UploadHost
                                     string fileName = "";
                                     try
                                     {
-                                        Database_Backup db = new Database_Backup(DBServer, "Program", "<db-password>");
+                                        Database_Backup db = new Database_Backup(DBServer, DBUser, DBPassword);
                                         fileName = db.BackupDatabase(DBPath, content.Source, taskTemp.Country);
                                         Log.AddMessage(string.Format("{0} Backup {1}", taskTemp.TaskName, Path.GetFileName(fileName)));
                                     }
@@ -477,7 +482,8 @@ namespace UploadHost
                                             string pdb = "";
                                             pdb = Path.ChangeExtension(path, "pdb");
                                             newPath = Path.Combine(content.Dest, Path.GetFileName(pdb));
-                                            File.Copy(pdb, newPath, true);
+                                            if (File.Exists(pdb))
+                                                File.Copy(pdb, newPath, true);
                                         }
                                         count++;
                                         content.Status = ProgressStatus.EM_COPIED;
@@ -930,7 +936,7 @@ namespace UploadHost
                         ac.content = content;
                         host.Send(socket, Transmission.SerializeObject(ac));
                         if (!isOne)
-                            isOne = false;
+                            isOne = true;
                     }
                     if (isOne)
                     {
@@ -973,7 +979,7 @@ namespace UploadHost
                             ac.content = content;
                             host.SendAll(Transmission.SerializeObject(ac));
                             if (!isOne)
-                                isOne = false;
+                                isOne = true;
                         }
                     }
                     if (isOne)

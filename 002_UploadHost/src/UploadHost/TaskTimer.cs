@@ -30,8 +30,8 @@ namespace UploadHost
 
         private void timer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            // If no handler is attached when the timer fires, this throws on a timer thread.
-            UploadStatistics(_id);
+            if (UploadStatistics != null)
+                UploadStatistics(_id);
         }
 
         public event UploadStatisticsEventHandler UploadStatistics;
