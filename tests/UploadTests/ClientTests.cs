@@ -32,7 +32,7 @@ namespace UploadTests
 
         public ClientRun()
         {
-            Host = HostRun.Create("TW", Ftp.Section("TW"));
+            Host = HostRun.Create("TW,JP", Ftp.Section("TW"));
             string dir = Host.Dir;
             foreach (string file in new[] { "/ClientRoot/_TW/Client/1.2.3.4567.tw/game.exe", "/ClientRoot/_TW/Client/1.2.3.4567.tw -slim client/game.exe",
                 "/ClientRoot/_TW/Patch/1.2.3.4567.tw/patch.dat", "/Main/Binary/Game.exe", "/Main/Binary/Game.pdb", "/SQL/TW_GlobalDB_MAIN.mdf",
@@ -265,11 +265,13 @@ namespace UploadTests
             Func<string, string> row = name => run.Ui(() => ((ListView)control("lvw_UploadList")).Items.Cast<ListViewItem>()
                 .Where(i => i.Text == name).Select(i => i.SubItems[1].Text + "|" + i.SubItems[2].Text).SingleOrDefault());
 
-            run.Ui(() => ((ComboBox)control("cmb_DestName")).SelectedIndex = 0);
+            // The version typed first, then the destination, which can change afterwards.
             run.Ui(() => control("txt_Version").Text = "2.0.0.001");
+            run.Ui(() => ((ComboBox)control("cmb_DestName")).SelectedIndex = 1);
             Assert.False(run.Ui(() => control("chk_FullClient").Enabled));
             run.Ui(() => control("txt_Version").Text = "2.0.0.0001");
             Assert.True(run.Ui(() => control("chk_FullClient").Enabled));
+            run.Ui(() => ((ComboBox)control("cmb_DestName")).SelectedIndex = 0);
             run.Ui(() => ((ComboBox)control("cmb_Server")).SelectedIndex = 0);
 
             string folder = dir + @"/ServerRoot\_TW\2.0.0\" + DateTime.Now.ToString("MMdd") + "_2.0.0.0001";

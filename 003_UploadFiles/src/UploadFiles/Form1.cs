@@ -152,8 +152,11 @@ namespace UploadFiles
                         // 清除檔案列表及任務
                         treeListView1.Nodes.Clear();
                         treeListView1.Refresh();
-                        TaskList.Clear();
-                        ContentList.Clear();
+                        lock (thisLock)
+                        {
+                            TaskList.Clear();
+                            ContentList.Clear();
+                        }
 
                         tsmi_NewTask.Enabled = false;
                         IsGetNodes = false;

@@ -471,6 +471,9 @@ namespace UploadFiles {
                 if (cmb_DestName.SelectedIndex > -1 && !string.IsNullOrEmpty(txt_Version.Text))
                     status = true;
                 EnableClientControls(status);
+                // The version rules and the server folder for this destination are worked out
+                // again, whichever of the two was set first.
+                txt_Version_TextChanged(null, null);
                 // btn_Add depends on a destination being chosen, so it is re-evaluated here.
                 txt_Other_TextChanged(null, null);
             } catch (Exception ex) {
@@ -792,27 +795,27 @@ namespace UploadFiles {
                     uploadLocation = string.Format(@"{0}\{1}{2}\Binary", NewTask.DestPath, NewTask.UploadDirName, NewTask.DestName);
                     break;
                 case ContentType.EM_GLOBALDB:                      //GlobalDB
-                    if (Directory.Exists(NewTask.DestPath))
+                    if (!Directory.Exists(NewTask.DestPath))
                         Directory.CreateDirectory(NewTask.DestPath);
                     uploadLocation = string.Format(@"{0}\{1}{2}\Database", NewTask.DestPath, NewTask.UploadDirName, NewTask.DestName);
                     break;
                 case ContentType.EM_DATAFDB:                       //fdb-data
-                    if (Directory.Exists(NewTask.DestPath))
+                    if (!Directory.Exists(NewTask.DestPath))
                         Directory.CreateDirectory(NewTask.DestPath);
                     uploadLocation = string.Format(@"{0}\{1}{2}\Resource\fdb", NewTask.DestPath, NewTask.UploadDirName, NewTask.DestName);
                     break;
                 case ContentType.EM_LUAFDB:
-                    if (Directory.Exists(NewTask.DestPath))
+                    if (!Directory.Exists(NewTask.DestPath))
                         Directory.CreateDirectory(NewTask.DestPath);
                     uploadLocation = string.Format(@"{0}\{1}{2}\Resource\fdb", NewTask.DestPath, NewTask.UploadDirName, NewTask.DestName);
                     break;
                 case ContentType.EM_MODELFDB:                      //fdb-model
-                    if (Directory.Exists(NewTask.DestPath))
+                    if (!Directory.Exists(NewTask.DestPath))
                         Directory.CreateDirectory(NewTask.DestPath);
                     uploadLocation = string.Format(@"{0}\{1}{2}\Resource\fdb", NewTask.DestPath, NewTask.UploadDirName, NewTask.DestName);
                     break;
                 case ContentType.EM_WDB:                            //wdb
-                    if (Directory.Exists(NewTask.DestPath))
+                    if (!Directory.Exists(NewTask.DestPath))
                         Directory.CreateDirectory(NewTask.DestPath);
                     uploadLocation = string.Format(@"{0}\{1}{2}\Resource\wdb", NewTask.DestPath, NewTask.UploadDirName, NewTask.DestName);
                     break;
