@@ -10,16 +10,16 @@ namespace MySecurity
         private string _IV;     //8 Chars
         public string Key
         {
-            set { this._Key = (value.Length == 8) ? value : "KEY_HERE"; }
+            set { this._Key = (value.Length == 8) ? value : throw new ArgumentException("Key must be 8 characters"); }
         }
         public string IV
         {
-            set { this._IV = (value.Length == 8) ? value : "KEY_HERE"; }
+            set { this._IV = (value.Length == 8) ? value : throw new ArgumentException("IV must be 8 characters"); }
         }
         public Security()
         {
-            this.Key = "";
-            this.IV = "";
+            this.Key = "KEY_HERE";
+            this.IV = "KEY_HERE";
         }
         public Security(string newKey, string newIV)
         {
