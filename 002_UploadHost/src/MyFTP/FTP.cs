@@ -83,6 +83,7 @@ namespace MyFTP
             StringBuilder result = new StringBuilder();
             FtpWebRequest ftpWebRequest;
             string strPort;
+            WebResponse response = null;
             
             try
             {
@@ -104,7 +105,7 @@ namespace MyFTP
                     ftpWebRequest.UsePassive = false;
 
 
-                WebResponse response = ftpWebRequest.GetResponse();
+                response = ftpWebRequest.GetResponse();
                 StreamReader reader = new StreamReader(response.GetResponseStream());
 
                 string line = reader.ReadLine();
@@ -128,6 +129,8 @@ namespace MyFTP
             }
             catch (Exception ex)
             {
+                if (response != null)
+                    response.Close();
                 throw ex;
             }
         }
@@ -141,6 +144,7 @@ namespace MyFTP
         {
             FtpWebRequest fileRequest;
             FileStream outputStream = null;
+            FtpWebResponse fileResponse = null;
             string strPort;
 
             if (!Directory.Exists(strFilePath))
@@ -175,7 +179,7 @@ namespace MyFTP
                 else
                     fileRequest.UsePassive = false;
 
-                FtpWebResponse fileResponse = (FtpWebResponse)fileRequest.GetResponse();
+                fileResponse = (FtpWebResponse)fileRequest.GetResponse();
                 Stream fileStream = fileResponse.GetResponseStream();
 
                 long fileSize = fileResponse.ContentLength;
@@ -208,6 +212,8 @@ namespace MyFTP
             {
                 if (outputStream != null)
                     outputStream.Close();
+                if (fileResponse != null)
+                    fileResponse.Close();
                 throw ex;
             }
         }
@@ -312,6 +318,7 @@ namespace MyFTP
         {
             FileInfo fileInfo = new FileInfo(filename);
             FtpWebRequest request;
+            Stream streamWriter = null;
 
             dir = Path.Combine(ftpDir, dir).Replace("\\", "/");
             this.CreateDir(dir);
@@ -348,7 +355,7 @@ namespace MyFTP
                 int bufferSize = 2048;
                 byte[] bytes = new byte[bufferSize];
                 int readCount;
-                Stream streamWriter = request.GetRequestStream();
+                streamWriter = request.GetRequestStream();
 
                 readCount = fs.Read(bytes, 0, bufferSize);
                 
@@ -375,6 +382,8 @@ namespace MyFTP
             {
                 timer.Stop();
                 fs.Close();
+                if (streamWriter != null)
+                    streamWriter.Close();
                 throw e;
             }
         }

@@ -186,6 +186,11 @@ namespace UploadHost
             catch (Exception e)
             {
                 Log.AddMessage(e.Message);
+                if (host == null)   //设定读取失败，主机无法启动
+                {
+                    Log.Flush();
+                    throw e;
+                }
             }
 
             Thread tHost = new Thread(host.Server_Receive);
@@ -243,8 +248,11 @@ namespace UploadHost
                         File.Move(@".\Tasks\_Conts.dat", string.Format(@".\Tasks\{0}_Conts.dat", DateTime.Now.ToString("MM-dd HHmmssfff")));
                     return;
                 }
-                SerializeList(typeof(List<UploadTask>), TaskList);
-                SerializeList(typeof(List<Content>), ContentList);
+                lock (thisLock)
+                {
+                    SerializeList(typeof(List<UploadTask>), TaskList);
+                    SerializeList(typeof(List<Content>), ContentList);
+                }
 
                 for (int i = 0; i < TaskList.Count; i++)
                 {
