@@ -18,9 +18,9 @@ using static UploadTests.Temp;
 namespace UploadTests
 {
     /// <summary>
-    /// The client as its user runs it (jobs 12 to 15): its own main window on a UI thread under
-    /// Xvfb, started before the host, with Client.ini pointing at the host. One window serves the
-    /// tests of this class, in the order of their names.
+    /// The client as its user runs it: its own main window on a UI thread under Xvfb, started
+    /// before the host, with Client.ini pointing at the host. One window serves the tests of this
+    /// class, in the order they are written.
     /// </summary>
     public sealed class ClientRun : IDisposable
     {
@@ -121,11 +121,11 @@ namespace UploadTests
         }
     }
 
-    public class ByName : ITestCaseOrderer
+    public class InWrittenOrder : ITestCaseOrderer
     {
         public IEnumerable<TTestCase> OrderTestCases<TTestCase>(IEnumerable<TTestCase> testCases) where TTestCase : ITestCase
         {
-            return testCases.OrderBy(t => t.TestMethod.Method.Name, StringComparer.Ordinal);
+            return testCases.OrderBy(t => ((IReflectionMethodInfo)t.TestMethod.Method).MethodInfo.MetadataToken);
         }
     }
 
@@ -141,7 +141,7 @@ namespace UploadTests
         }
     }
 
-    [TestCaseOrderer("UploadTests.ByName", "UploadTests")]
+    [TestCaseOrderer("UploadTests.InWrittenOrder", "UploadTests")]
     public class ClientTests : IClassFixture<ClientRun>
     {
         private readonly ClientRun run;
@@ -157,7 +157,7 @@ namespace UploadTests
         }
 
         [Fact]
-        public void Job12_StartsConnectsWhenTheHostComesAndEnablesNewTask()
+        public void StartsConnectsWhenTheHostComesAndEnablesNewTask()
         {
             Wait.Until(() => Title == "上傳工具 - 連線中", 10, "the title says the host is away");
             Assert.False(run.Ui(() => ClientRun.Field<ToolStripMenuItem>(run.Form, "tsmi_NewTask").Enabled));
@@ -175,7 +175,7 @@ namespace UploadTests
         }
 
         [Fact]
-        public void Job13_TreeFollowsTheHostsTaskToItsEnd()
+        public void TreeFollowsTheHostsTaskToItsEnd()
         {
             string dir = run.Host.Dir;
             string server = dir + @"/ServerRoot\_TW\1.2.3\0101_1.2.3.4567";
@@ -197,7 +197,7 @@ namespace UploadTests
         }
 
         [Fact]
-        public void Job14_NewTaskDialogSendsEveryRowAndTheTask()
+        public void NewTaskDialogSendsEveryRowAndTheTask()
         {
             string dir = run.Host.Dir;
             string folder = DateTime.Now.ToString("MMdd") + "_" + run.Version;
@@ -254,7 +254,7 @@ namespace UploadTests
         }
 
         [Fact]
-        public void Job14b_DialogRulesVersionSuffixAndSources()
+        public void DialogRulesVersionSuffixAndSources()
         {
             string dir = run.Host.Dir;
             run.Ui(() => ClientRun.Field<ToolStripMenuItem>(run.Form, "tsmi_NewTask").PerformClick());
@@ -297,7 +297,7 @@ namespace UploadTests
         }
 
         [Fact]
-        public void Job15_EndClosesTheProgram()
+        public void EndClosesTheProgram()
         {
             run.Ui(() => ClientRun.Field<ToolStripMenuItem>(run.Form, "tsmi_End").PerformClick());
             Assert.True(run.UiThread.Join(20000), "Application.Run returns");

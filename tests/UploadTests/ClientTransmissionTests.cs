@@ -12,8 +12,8 @@ using NewTask = client::UploadFiles.NewTask;
 namespace UploadTests
 {
     /// <summary>
-    /// The client's connection (jobs 12 and 14) against a peer on loopback that stands for the
-    /// host: the client's own receive loop reads what the peer sends.
+    /// The client's connection against a peer on loopback that stands for the host: the client's
+    /// own receive loop reads what the peer sends.
     /// </summary>
     public sealed class HostPeer : IDisposable
     {

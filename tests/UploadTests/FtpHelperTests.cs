@@ -6,7 +6,7 @@ using Xunit;
 
 namespace UploadTests
 {
-    /// <summary>MyFTP.FTP's calls besides Upload, against the real FTP server (job 11).</summary>
+    /// <summary>MyFTP.FTP's calls besides Upload, against the real FTP server.</summary>
     public class FtpHelperTests
     {
         [Fact]

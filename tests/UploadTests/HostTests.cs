@@ -11,7 +11,7 @@ using static UploadTests.Temp;
 
 namespace UploadTests
 {
-    /// <summary>The host's start and its answers to a client (jobs 1 to 5).</summary>
+    /// <summary>The host's start and its answers to a client.</summary>
     public class HostTests
     {
         private const string PlainFtp = "[tw]\nServerIP=127.0.0.1\nUserName=upload\nPassword=secret\nIsEncrypt=0\n";

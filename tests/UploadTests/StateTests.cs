@@ -8,7 +8,7 @@ using static UploadTests.Temp;
 
 namespace UploadTests
 {
-    /// <summary>The host's saved task list and its daily clean-up (jobs 9 and 10).</summary>
+    /// <summary>The host's saved task list and its daily clean-up.</summary>
     public class StateTests
     {
         [Fact]
