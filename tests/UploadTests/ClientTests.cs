@@ -218,7 +218,7 @@ namespace UploadTests
             run.Ui(() => ((ComboBox)control("cmb_Server")).SelectedIndex = 0);
             run.Ui(() => control("txt_Other").Text = dir + @"\Tools");
             run.Ui(() => ((Button)control("btn_Add")).PerformClick());
-            run.Ui(() => ((CheckBox)control("chk_ServerPath")).Checked = true);
+            run.Ui(() => ((CheckBox)control("chk_ServerPatch")).Checked = true);
 
             string target = dir + @"/ServerRoot\_TW\1.2.3\" + folder;
             Wait.Until(() => list().Any(r => r.Contains(target + @"-1\Binary")), 20, "the existing folder is renamed -1");

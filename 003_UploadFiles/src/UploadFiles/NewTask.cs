@@ -31,18 +31,18 @@ namespace UploadFiles {
         private ColumnHeader columnHeader2;
         private ColumnHeader columnHeader3;
         private Button btn_Send;
-        private CheckBox chk_ClientPath;
+        private CheckBox chk_ClientPatch;
         private CheckBox chk_SlimClient;
         private TextBox txt_FullClient;
         private CheckBox chk_FullClient;
         private Button btn_Add;
         private TextBox txt_SlimClient;
-        private TextBox txt_ClientPath;
+        private TextBox txt_ClientPatch;
         private TextBox txt_ModelSource;
         private TextBox txt_DataSource;
         private Label label5;
         private TreeView trv_Resource;
-        private CheckBox chk_ServerPath;
+        private CheckBox chk_ServerPatch;
         private CheckBox chk_Resource;
         private CheckBox chk_GlobalDB;
         private CheckBox chk_Binary;
@@ -57,7 +57,7 @@ namespace UploadFiles {
         /// These re-entrancy guards are static, so every open NewTask form shares them with the
         /// path fields below.
         /// </summary>
-        private static bool chk_ServerPath_Flag = false;
+        private static bool chk_ServerPatch_Flag = false;
         private static bool chk_Resource_Flag = false;
         private static bool nodeFdb_Flag = false;
         private static string BinaryPath = string.Empty;
@@ -167,28 +167,28 @@ namespace UploadFiles {
             }
         }
 
-        private void chk_ClientPath_CheckedChanged(object sender, EventArgs e) {
+        private void chk_ClientPatch_CheckedChanged(object sender, EventArgs e) {
             try {
-                if (chk_ClientPath.Checked) {
+                if (chk_ClientPatch.Checked) {
                     string path = string.Format(@"{0}\_{1}\Patch\{2}.{3}", Transmission.ClientRootDir,
                         cmb_DestName.SelectedItem.ToString().ToUpper(),
                         txt_Version.Text, cmb_DestName.SelectedItem.ToString().ToLower());
 
-                    txt_ClientPath.Enabled = true;
+                    txt_ClientPatch.Enabled = true;
                     if (!Directory.Exists(path)) {
                         MessageBox.Show("路徑不存在！\r\n請自行輸入");
                         return;
                     }
 
-                    txt_ClientPath.Text = path;
+                    txt_ClientPatch.Text = path;
                     AddListViewItem(ContentType.EM_CLIENTPATCH);
                 } else {
-                    txt_ClientPath.Enabled = false;
-                    txt_ClientPath.Text = string.Empty;
+                    txt_ClientPatch.Enabled = false;
+                    txt_ClientPatch.Text = string.Empty;
                     RemoveListViewItem(ContentType.EM_CLIENTPATCH);
                 }
             } catch (Exception ex) {
-                MessageBox.Show(ex.Message + "\r\nat chk_ClientPath_CheckedChanged");
+                MessageBox.Show(ex.Message + "\r\nat chk_ClientPatch_CheckedChanged");
             }
         }
 
@@ -218,34 +218,34 @@ namespace UploadFiles {
             }
         }
 
-        private void txt_ClientPath_TextChanged(object sender, EventArgs e) {
+        private void txt_ClientPatch_TextChanged(object sender, EventArgs e) {
             try {
-                if (string.IsNullOrEmpty(txt_ClientPath.Text) || !Directory.Exists(txt_ClientPath.Text))
+                if (string.IsNullOrEmpty(txt_ClientPatch.Text) || !Directory.Exists(txt_ClientPatch.Text))
                     return;
 
                 AddListViewItem(ContentType.EM_CLIENTPATCH);
             } catch (Exception ex) {
-                MessageBox.Show(ex.Message + "\r\nat txt_ClientPath_TextChanged");
+                MessageBox.Show(ex.Message + "\r\nat txt_ClientPatch_TextChanged");
             }
         }
 
         /// <summary>
         /// The master box pushes its state to the three parts. status is read once up front: while
-        /// the children change, Check_chk_ServerPath may flip chk_ServerPath, yet each child still
+        /// the children change, Check_chk_ServerPatch may flip chk_ServerPatch, yet each child still
         /// gets the original state. The flag stops this handler from propagating again when it is
         /// set from a child.
         /// </summary>
-        private void chk_ServerPath_CheckedChanged(object sender, EventArgs e) {
-            bool status = chk_ServerPath.Checked;
-            if (!NewTask.chk_ServerPath_Flag) {
-                NewTask.chk_ServerPath_Flag = true;
+        private void chk_ServerPatch_CheckedChanged(object sender, EventArgs e) {
+            bool status = chk_ServerPatch.Checked;
+            if (!NewTask.chk_ServerPatch_Flag) {
+                NewTask.chk_ServerPatch_Flag = true;
                 if (chk_Binary.Checked != status)
                     chk_Binary.Checked = status;
                 if (chk_GlobalDB.Checked != status)
                     chk_GlobalDB.Checked = status;
                 if (chk_Resource.Checked != status)
                     chk_Resource.Checked = status;
-                NewTask.chk_ServerPath_Flag = false;
+                NewTask.chk_ServerPatch_Flag = false;
             }
         }
 
@@ -259,7 +259,7 @@ namespace UploadFiles {
                 } else {
                     RemoveListViewItem(ContentType.EM_BINARY);
                 }
-                Check_chk_ServerPath();
+                Check_chk_ServerPatch();
             } catch (Exception ex) {
                 MessageBox.Show(ex.Message + "\r\nat chk_Binary_CheckedChanged");
             }
@@ -273,7 +273,7 @@ namespace UploadFiles {
                 } else {
                     RemoveListViewItem(ContentType.EM_GLOBALDB);
                 }
-                Check_chk_ServerPath();
+                Check_chk_ServerPatch();
             } catch (Exception ex) {
                 MessageBox.Show(ex.Message + "\r\nat chk_GlobalDB_CheckedChanged");
             }
@@ -281,7 +281,7 @@ namespace UploadFiles {
 
         private void chk_Resource_CheckedChanged(object sender, EventArgs e) {
             bool status = chk_Resource.Checked;
-            Check_chk_ServerPath();
+            Check_chk_ServerPatch();
             try {
                 if (!NewTask.chk_Resource_Flag) {
                     NewTask.chk_Resource_Flag = true;
@@ -611,16 +611,16 @@ namespace UploadFiles {
         /// Sets the master box from its parts without cascading back. With the flag set, unticking
         /// only Binary clears the master but leaves GlobalDB and Resource ticked.
         /// </summary>
-        private void Check_chk_ServerPath() {
-            NewTask.chk_ServerPath_Flag = true;
+        private void Check_chk_ServerPatch() {
+            NewTask.chk_ServerPatch_Flag = true;
             if (chk_Binary.Checked && chk_GlobalDB.Checked && chk_Resource.Checked) {
-                if (!chk_ServerPath.Checked)
-                    chk_ServerPath.Checked = true;
+                if (!chk_ServerPatch.Checked)
+                    chk_ServerPatch.Checked = true;
             } else if (!chk_Binary.Checked || !chk_GlobalDB.Checked || !chk_Resource.Checked) {
-                if (chk_ServerPath.Checked)
-                    chk_ServerPath.Checked = false;
+                if (chk_ServerPatch.Checked)
+                    chk_ServerPatch.Checked = false;
             }
-            NewTask.chk_ServerPath_Flag = false;
+            NewTask.chk_ServerPatch_Flag = false;
         }
 
         /// <summary>
@@ -673,13 +673,13 @@ namespace UploadFiles {
                 chk_FullClient.Enabled = enable;
             if (chk_SlimClient.Enabled != enable)
                 chk_SlimClient.Enabled = enable;
-            if (chk_ClientPath.Enabled != enable)
-                chk_ClientPath.Enabled = enable;
+            if (chk_ClientPatch.Enabled != enable)
+                chk_ClientPatch.Enabled = enable;
         }
 
         private void EnableServerControls(bool enable) {
-            if (chk_ServerPath.Enabled != enable)
-                chk_ServerPath.Enabled = enable;
+            if (chk_ServerPatch.Enabled != enable)
+                chk_ServerPatch.Enabled = enable;
             if (chk_Binary.Enabled != enable)
                 chk_Binary.Enabled = enable;
             if (chk_GlobalDB.Enabled != enable)
@@ -742,7 +742,7 @@ namespace UploadFiles {
                     source = txt_SlimClient.Text;
                     break;
                 case ContentType.EM_CLIENTPATCH:                    //Client Path
-                    source = txt_ClientPath.Text;
+                    source = txt_ClientPatch.Text;
                     break;
                 case ContentType.EM_BINARY:                        //Binary
                     source = BinaryPath;
@@ -787,7 +787,7 @@ namespace UploadFiles {
                     uploadLocation = txt_SlimClient.Text.Insert(txt_SlimClient.Text.LastIndexOf('\\') + 1, DateTime.Now.ToString("MMdd") + "_");
                     break;
                 case ContentType.EM_CLIENTPATCH:                    //Client Path
-                    uploadLocation = txt_ClientPath.Text.Insert(txt_ClientPath.Text.LastIndexOf('\\') + 1, DateTime.Now.ToString("MMdd") + "_");
+                    uploadLocation = txt_ClientPatch.Text.Insert(txt_ClientPatch.Text.LastIndexOf('\\') + 1, DateTime.Now.ToString("MMdd") + "_");
                     break;
                 case ContentType.EM_BINARY:                        //Binary
                     if (!Directory.Exists(NewTask.DestPath))
@@ -1053,7 +1053,7 @@ namespace UploadFiles {
                     chk_SlimClient.Checked = false;
                     break;
                 case ContentType.EM_CLIENTPATCH:
-                    chk_ClientPath.Checked = false;
+                    chk_ClientPatch.Checked = false;
                     break;
                 case ContentType.EM_BINARY:
                     chk_Binary.Checked = false;
@@ -1193,10 +1193,10 @@ namespace UploadFiles {
             this.label6 = new System.Windows.Forms.Label();
             this.label5 = new System.Windows.Forms.Label();
             this.trv_Resource = new System.Windows.Forms.TreeView();
-            this.chk_ServerPath = new System.Windows.Forms.CheckBox();
-            this.txt_ClientPath = new System.Windows.Forms.TextBox();
+            this.chk_ServerPatch = new System.Windows.Forms.CheckBox();
+            this.txt_ClientPatch = new System.Windows.Forms.TextBox();
             this.txt_ModelSource = new System.Windows.Forms.TextBox();
-            this.chk_ClientPath = new System.Windows.Forms.CheckBox();
+            this.chk_ClientPatch = new System.Windows.Forms.CheckBox();
             this.txt_DataSource = new System.Windows.Forms.TextBox();
             this.txt_FullClient = new System.Windows.Forms.TextBox();
             this.chk_FullClient = new System.Windows.Forms.CheckBox();
@@ -1305,10 +1305,10 @@ namespace UploadFiles {
             this.groupBox2.Controls.Add(this.label6);
             this.groupBox2.Controls.Add(this.label5);
             this.groupBox2.Controls.Add(this.trv_Resource);
-            this.groupBox2.Controls.Add(this.chk_ServerPath);
-            this.groupBox2.Controls.Add(this.txt_ClientPath);
+            this.groupBox2.Controls.Add(this.chk_ServerPatch);
+            this.groupBox2.Controls.Add(this.txt_ClientPatch);
             this.groupBox2.Controls.Add(this.txt_ModelSource);
-            this.groupBox2.Controls.Add(this.chk_ClientPath);
+            this.groupBox2.Controls.Add(this.chk_ClientPatch);
             this.groupBox2.Controls.Add(this.txt_DataSource);
             this.groupBox2.Controls.Add(this.txt_SlimClient);
             this.groupBox2.Controls.Add(this.chk_SlimClient);
@@ -1474,27 +1474,27 @@ namespace UploadFiles {
             this.trv_Resource.TabIndex = 24;
             this.trv_Resource.AfterCheck += new System.Windows.Forms.TreeViewEventHandler(this.trv_Resource_AfterCheck);
             // 
-            // chk_ServerPath
+            // chk_ServerPatch
             // 
-            this.chk_ServerPath.AutoSize = true;
-            this.chk_ServerPath.Enabled = false;
-            this.chk_ServerPath.Font = new System.Drawing.Font("PMingLiU", 9F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(136)));
-            this.chk_ServerPath.Location = new System.Drawing.Point(17, 125);
-            this.chk_ServerPath.Name = "chk_ServerPath";
-            this.chk_ServerPath.Size = new System.Drawing.Size(98, 16);
-            this.chk_ServerPath.TabIndex = 23;
-            this.chk_ServerPath.Text = "Server Patch:";
-            this.chk_ServerPath.UseVisualStyleBackColor = true;
-            this.chk_ServerPath.CheckedChanged += new System.EventHandler(this.chk_ServerPath_CheckedChanged);
+            this.chk_ServerPatch.AutoSize = true;
+            this.chk_ServerPatch.Enabled = false;
+            this.chk_ServerPatch.Font = new System.Drawing.Font("PMingLiU", 9F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(136)));
+            this.chk_ServerPatch.Location = new System.Drawing.Point(17, 125);
+            this.chk_ServerPatch.Name = "chk_ServerPatch";
+            this.chk_ServerPatch.Size = new System.Drawing.Size(98, 16);
+            this.chk_ServerPatch.TabIndex = 23;
+            this.chk_ServerPatch.Text = "Server Patch:";
+            this.chk_ServerPatch.UseVisualStyleBackColor = true;
+            this.chk_ServerPatch.CheckedChanged += new System.EventHandler(this.chk_ServerPatch_CheckedChanged);
             // 
-            // txt_ClientPath
+            // txt_ClientPatch
             // 
-            this.txt_ClientPath.Enabled = false;
-            this.txt_ClientPath.Location = new System.Drawing.Point(120, 80);
-            this.txt_ClientPath.Name = "txt_ClientPath";
-            this.txt_ClientPath.Size = new System.Drawing.Size(406, 22);
-            this.txt_ClientPath.TabIndex = 19;
-            this.txt_ClientPath.TextChanged += new System.EventHandler(this.txt_ClientPath_TextChanged);
+            this.txt_ClientPatch.Enabled = false;
+            this.txt_ClientPatch.Location = new System.Drawing.Point(120, 80);
+            this.txt_ClientPatch.Name = "txt_ClientPatch";
+            this.txt_ClientPatch.Size = new System.Drawing.Size(406, 22);
+            this.txt_ClientPatch.TabIndex = 19;
+            this.txt_ClientPatch.TextChanged += new System.EventHandler(this.txt_ClientPatch_TextChanged);
             // 
             // txt_ModelSource
             // 
@@ -1505,18 +1505,18 @@ namespace UploadFiles {
             this.txt_ModelSource.TabIndex = 20;
             this.txt_ModelSource.TextChanged += new System.EventHandler(this.txt_ModelSource_TextChanged);
             // 
-            // chk_ClientPath
+            // chk_ClientPatch
             // 
-            this.chk_ClientPath.AutoSize = true;
-            this.chk_ClientPath.Enabled = false;
-            this.chk_ClientPath.Font = new System.Drawing.Font("PMingLiU", 9F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(136)));
-            this.chk_ClientPath.Location = new System.Drawing.Point(18, 82);
-            this.chk_ClientPath.Name = "chk_ClientPath";
-            this.chk_ClientPath.Size = new System.Drawing.Size(96, 16);
-            this.chk_ClientPath.TabIndex = 17;
-            this.chk_ClientPath.Text = "Client Patch:";
-            this.chk_ClientPath.UseVisualStyleBackColor = true;
-            this.chk_ClientPath.CheckedChanged += new System.EventHandler(this.chk_ClientPath_CheckedChanged);
+            this.chk_ClientPatch.AutoSize = true;
+            this.chk_ClientPatch.Enabled = false;
+            this.chk_ClientPatch.Font = new System.Drawing.Font("PMingLiU", 9F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(136)));
+            this.chk_ClientPatch.Location = new System.Drawing.Point(18, 82);
+            this.chk_ClientPatch.Name = "chk_ClientPatch";
+            this.chk_ClientPatch.Size = new System.Drawing.Size(96, 16);
+            this.chk_ClientPatch.TabIndex = 17;
+            this.chk_ClientPatch.Text = "Client Patch:";
+            this.chk_ClientPatch.UseVisualStyleBackColor = true;
+            this.chk_ClientPatch.CheckedChanged += new System.EventHandler(this.chk_ClientPatch_CheckedChanged);
             // 
             // txt_DataSource
             // 
