@@ -46,7 +46,7 @@ namespace UploadTests
             Environment.CurrentDirectory = clientDir;
             // A fresh start of the program: no connection left from the host tests' senders.
             client::MyTransmission.Transmission.socketClient = null;
-            client::MyTransmission.Transmission.Conntected = false;
+            client::MyTransmission.Transmission.Connected = false;
             using (ManualResetEvent shown = new ManualResetEvent(false))
             {
                 UiThread = new Thread(() =>

@@ -30,17 +30,17 @@ namespace MySecurity
         public string Encrypt(string EnString)
         {
             byte[] mRetVal;
-            byte[] www = Encoding.ASCII.GetBytes(this._Key);
-            byte[] sss = Encoding.ASCII.GetBytes(this._IV);
-            byte[] aaa = Encoding.UTF8.GetBytes(EnString);
+            byte[] keyBytes = Encoding.ASCII.GetBytes(this._Key);
+            byte[] ivBytes = Encoding.ASCII.GetBytes(this._IV);
+            byte[] inputBytes = Encoding.UTF8.GetBytes(EnString);
             try
             {
-                if (aaa.Length == 0)
+                if (inputBytes.Length == 0)
                     return "";
                 using (DESCryptoServiceProvider DES = new DESCryptoServiceProvider())
                 {
-                    ICryptoTransform ct = DES.CreateEncryptor(www, sss);
-                    mRetVal = ct.TransformFinalBlock(aaa, 0, aaa.Length);
+                    ICryptoTransform ct = DES.CreateEncryptor(keyBytes, ivBytes);
+                    mRetVal = ct.TransformFinalBlock(inputBytes, 0, inputBytes.Length);
 
                     return Convert.ToBase64String(mRetVal);
                 }
@@ -54,18 +54,18 @@ namespace MySecurity
         public string Decrypt(string DeString)
         {
             byte[] mRetVal;
-            byte[] www = Encoding.ASCII.GetBytes(this._Key);
-            byte[] sss = Encoding.ASCII.GetBytes(this._IV);
-            byte[] aaa = Convert.FromBase64String(DeString);
+            byte[] keyBytes = Encoding.ASCII.GetBytes(this._Key);
+            byte[] ivBytes = Encoding.ASCII.GetBytes(this._IV);
+            byte[] inputBytes = Convert.FromBase64String(DeString);
 
             try
             {
-                if (aaa.Length == 0)
+                if (inputBytes.Length == 0)
                     return "";
                 using (DESCryptoServiceProvider DES = new DESCryptoServiceProvider())
                 {
-                    ICryptoTransform ct = DES.CreateDecryptor(www, sss);
-                    mRetVal = ct.TransformFinalBlock(aaa, 0, aaa.Length);
+                    ICryptoTransform ct = DES.CreateDecryptor(keyBytes, ivBytes);
+                    mRetVal = ct.TransformFinalBlock(inputBytes, 0, inputBytes.Length);
 
                     return Encoding.UTF8.GetString(mRetVal);
                 }

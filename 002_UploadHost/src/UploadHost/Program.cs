@@ -48,7 +48,7 @@ namespace UploadHost
         {
             try
             {
-                if (IsProcesExist())    //判断程序是否已经启动，防止程序重复启动
+                if (IsProcessExist())    //判断程序是否已经启动，防止程序重复启动
                     return;
                 
                 Log.FileName = "UploadHost.log";
@@ -211,15 +211,15 @@ namespace UploadHost
             }
         }
 
-        private static bool IsProcesExist()
+        private static bool IsProcessExist()
         {
             bool result = false;
-            Process currentProces = Process.GetCurrentProcess();
-            Process[] procesArray = Process.GetProcessesByName(currentProces.ProcessName);
+            Process currentProcess = Process.GetCurrentProcess();
+            Process[] processArray = Process.GetProcessesByName(currentProcess.ProcessName);
             string assemblyLocation = Assembly.GetExecutingAssembly().Location;
-            foreach (Process p in procesArray)
+            foreach (Process p in processArray)
             {
-                if (p.Id != currentProces.Id && p.MainModule.FileName == assemblyLocation)
+                if (p.Id != currentProcess.Id && p.MainModule.FileName == assemblyLocation)
                 {
                     result = true;
                     break;

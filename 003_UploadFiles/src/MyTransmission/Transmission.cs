@@ -47,7 +47,7 @@ namespace MyTransmission
         #endregion
 
         public static bool IsWait = false;
-        public static bool Conntected = false;
+        public static bool Connected = false;
         public static int HostPort;             // 伺服器的埠號
         public static string HostIP;            // 伺服器的 IP
         public static string ClientRootDir;     // 目標根路徑
@@ -102,10 +102,10 @@ namespace MyTransmission
                         return true;
                     else
                     {
-                        if (Conntected)
+                        if (Connected)
                         {
                             IsWait = false;
-                            Conntected = false;
+                            Connected = false;
                             socketClient.Close();
                             socketClient = null;
                             return false;
@@ -121,7 +121,7 @@ namespace MyTransmission
                 IsWait = false;
                 if (socketClient.Connected)
                 {
-                    Conntected = true;
+                    Connected = true;
                     return true;
                 }
             }
