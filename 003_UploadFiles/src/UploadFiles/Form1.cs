@@ -485,8 +485,8 @@ namespace UploadFiles
                                 node.Tag = Task.ID;
                                 node.SubItems.Add(Task.Country);
                                 // The sub items must be added in column order: country, status,
-                                // size, remaining time, path. UpdateTaskView writes SubItems[1] to
-                                // [4] by these positions.
+                                // size, remaining time, path. UpdateTaskView writes them by these
+                                // positions, the values of ColumnNum.
                                 node.SubItems.Add(String.Format("完成比例：{0}/{1}", Task.FinishCount, Task.ContentList.Count));
                                 node.SubItems.Add("");
                                 node.SubItems.Add("");
@@ -603,7 +603,7 @@ namespace UploadFiles
                                 {
                                     TreeListNode node = this.treeListView1.Nodes[i];
 
-                                    node.SubItems[1].Text = String.Format("完成比例：{0}/{1}", task.FinishCount, task.ContentList.Count);
+                                    node.SubItems[(int)ColumnNum.EM_STATUS].Text = String.Format("完成比例：{0}/{1}", task.FinishCount, task.ContentList.Count);
                                    
                                     // A finished task has its remaining-time cell cleared in the
                                     // else branch. A task with CurrentSize 0 keeps whatever text
@@ -624,17 +624,17 @@ namespace UploadFiles
                                             // larger than TotalSize. The cell is then left blank
                                             // instead of showing a negative time.
                                             if (sec < 0)
-                                                node.SubItems[3].Text = "";
+                                                node.SubItems[(int)ColumnNum.EM_TIME].Text = "";
                                             else if (sec < 60)
-                                                node.SubItems[3].Text = String.Format("{0}秒", sec);
+                                                node.SubItems[(int)ColumnNum.EM_TIME].Text = String.Format("{0}秒", sec);
                                             else if (sec >= 60 && sec < 3600)	// 1hr
-                                                node.SubItems[3].Text = String.Format("{0}分{1}秒", sec / 60, sec % 60);
+                                                node.SubItems[(int)ColumnNum.EM_TIME].Text = String.Format("{0}分{1}秒", sec / 60, sec % 60);
                                             else if (sec >= 3600)
-                                                node.SubItems[3].Text = String.Format("{0}小時{1}分", sec / 60 / 60, (sec % 3600) / 60);
+                                                node.SubItems[(int)ColumnNum.EM_TIME].Text = String.Format("{0}小時{1}分", sec / 60 / 60, (sec % 3600) / 60);
                                         }
                                     }
                                     else
-                                        node.SubItems[3].Text = "";
+                                        node.SubItems[(int)ColumnNum.EM_TIME].Text = "";
 
                                     // The edited node is written back at the same index before the
                                     // loop stops at the first task with this ID.
@@ -658,16 +658,16 @@ namespace UploadFiles
                                         if (((Guid)this.treeListView1.Nodes[i].Nodes[j].Tag).Equals(content.ID))
                                         {	
                                             TreeListNode node = this.treeListView1.Nodes[i].Nodes[j];
-                                            node.SubItems[1].Text = GetStatusString(content.Status);
+                                            node.SubItems[(int)ColumnNum.EM_STATUS].Text = GetStatusString(content.Status);
 
                                             if (content.TotalSize <= 0)
-                                                node.SubItems[2].Text = "未知";
+                                                node.SubItems[(int)ColumnNum.EM_SIZE].Text = "未知";
                                             else if (content.TotalSize <= 1024)
-                                                node.SubItems[2].Text = String.Format("{0} bytes", content.TotalSize);
+                                                node.SubItems[(int)ColumnNum.EM_SIZE].Text = String.Format("{0} bytes", content.TotalSize);
                                             else if (content.TotalSize >= 1024 && content.TotalSize < (1024 * 1024))
-                                                node.SubItems[2].Text = String.Format("{0:0.##} KB", (double)content.TotalSize / 1024);
+                                                node.SubItems[(int)ColumnNum.EM_SIZE].Text = String.Format("{0:0.##} KB", (double)content.TotalSize / 1024);
                                             else if (content.TotalSize >= (1024 * 1024))
-                                                node.SubItems[2].Text = String.Format("{0:0.##} MB", (double)content.TotalSize / 1024 / 1024);
+                                                node.SubItems[(int)ColumnNum.EM_SIZE].Text = String.Format("{0:0.##} MB", (double)content.TotalSize / 1024 / 1024);
 
                                             if (content.Status != ProgressStatus.EM_FINISH)
                                             {
@@ -680,19 +680,19 @@ namespace UploadFiles
                                                     long sec = (long)((size) * ((double)content.TotalTime / (double)content.CurrentSize));
 
                                                     if (sec < 0)
-                                                        node.SubItems[3].Text = "";
+                                                        node.SubItems[(int)ColumnNum.EM_TIME].Text = "";
                                                     else if (sec < 60)
-                                                        node.SubItems[3].Text = String.Format("{0}秒", sec);
+                                                        node.SubItems[(int)ColumnNum.EM_TIME].Text = String.Format("{0}秒", sec);
                                                     else if (sec >= 60 && sec < 3600)	// 1hr
-                                                        node.SubItems[3].Text = String.Format("{0}分{1}秒", sec / 60, sec % 60);
+                                                        node.SubItems[(int)ColumnNum.EM_TIME].Text = String.Format("{0}分{1}秒", sec / 60, sec % 60);
                                                     else if (sec >= 3600)
-                                                        node.SubItems[3].Text = String.Format("{0}小時{1}分", sec / 60 / 60, (sec % 3600) / 60);
+                                                        node.SubItems[(int)ColumnNum.EM_TIME].Text = String.Format("{0}小時{1}分", sec / 60 / 60, (sec % 3600) / 60);
                                                 }
                                             }
                                             else
-                                                node.SubItems[3].Text = "";
+                                                node.SubItems[(int)ColumnNum.EM_TIME].Text = "";
 
-                                            node.SubItems[4].Text = content.Dest;
+                                            node.SubItems[(int)ColumnNum.EM_PATH].Text = content.Dest;
                                             this.treeListView1.Nodes[i].Nodes[j] = node;
                                             // This returns right after a match, so the Refresh at
                                             // the end of the method is skipped for content
@@ -724,16 +724,16 @@ namespace UploadFiles
                                                 // 第三層
                                                 if (((Guid)subNode1.Tag).Equals(content.ID))
                                                 {
-                                                    subNode1.SubItems[1].Text = GetStatusString(content.Status);
+                                                    subNode1.SubItems[(int)ColumnNum.EM_STATUS].Text = GetStatusString(content.Status);
 
                                                     if (content.TotalSize <= 0)
-                                                        subNode1.SubItems[2].Text = "未知";
+                                                        subNode1.SubItems[(int)ColumnNum.EM_SIZE].Text = "未知";
                                                     else if (content.TotalSize <= 1024)
-                                                        subNode1.SubItems[2].Text = String.Format("{0} bytes", content.TotalSize);
+                                                        subNode1.SubItems[(int)ColumnNum.EM_SIZE].Text = String.Format("{0} bytes", content.TotalSize);
                                                     else if (content.TotalSize >= 1024 && content.TotalSize < (1024 * 1024))
-                                                        subNode1.SubItems[2].Text = String.Format("{0:0.##} KB", (double)content.TotalSize / 1024);
+                                                        subNode1.SubItems[(int)ColumnNum.EM_SIZE].Text = String.Format("{0:0.##} KB", (double)content.TotalSize / 1024);
                                                     else if (content.TotalSize >= (1024 * 1024))
-                                                        subNode1.SubItems[2].Text = String.Format("{0:0.##} MB", (double)content.TotalSize / 1024 / 1024);
+                                                        subNode1.SubItems[(int)ColumnNum.EM_SIZE].Text = String.Format("{0:0.##} MB", (double)content.TotalSize / 1024 / 1024);
 
                                                     if (content.Status != ProgressStatus.EM_FINISH)
                                                     {
@@ -743,19 +743,19 @@ namespace UploadFiles
                                                             long sec = (long)((size) * ((double)content.TotalTime / (double)content.CurrentSize));
 
                                                             if (sec < 0)
-                                                                subNode1.SubItems[3].Text = "";
+                                                                subNode1.SubItems[(int)ColumnNum.EM_TIME].Text = "";
                                                             else if (sec < 60)
-                                                                subNode1.SubItems[3].Text = String.Format("{0}秒", sec);
+                                                                subNode1.SubItems[(int)ColumnNum.EM_TIME].Text = String.Format("{0}秒", sec);
                                                             else if (sec >= 60 && sec < 3600)	// 1hr
-                                                                subNode1.SubItems[3].Text = String.Format("{0}分{1}秒", sec / 60, sec % 60);
+                                                                subNode1.SubItems[(int)ColumnNum.EM_TIME].Text = String.Format("{0}分{1}秒", sec / 60, sec % 60);
                                                             else if (sec >= 3600)
-                                                                subNode1.SubItems[3].Text = String.Format("{0}小時{1}分", sec / 60 / 60, (sec % 3600) / 60);
+                                                                subNode1.SubItems[(int)ColumnNum.EM_TIME].Text = String.Format("{0}小時{1}分", sec / 60 / 60, (sec % 3600) / 60);
                                                         }
                                                     }
                                                     else
-                                                        subNode1.SubItems[3].Text = "";
+                                                        subNode1.SubItems[(int)ColumnNum.EM_TIME].Text = "";
 
-                                                    subNode1.SubItems[4].Text = content.Dest;
+                                                    subNode1.SubItems[(int)ColumnNum.EM_PATH].Text = content.Dest;
                                                     return;
                                                 }
                                             }
