@@ -53,7 +53,7 @@ namespace IniFunc
                 return -1;
             }
 
-            string names = Marshal.PtrToStringAnsi(buffer, rc).ToString();
+            string names = Marshal.PtrToStringAnsi(buffer, rc);
             Marshal.FreeCoTaskMem(buffer);
             // The API returns names separated by NUL with an extra closing NUL; cutting the last
             // character before splitting avoids a trailing empty name.
@@ -65,16 +65,14 @@ namespace IniFunc
         {
             // Values longer than 254 characters are cut off by the 255-character buffer.
             StringBuilder strText = new StringBuilder(255);
-            int rc = GetPrivateProfileString(Section, Key, strDef, strText, 255, strFilePath);
+            GetPrivateProfileString(Section, Key, strDef, strText, 255, strFilePath);
             return strText.ToString();
         }
 
         public static int ReadInt(string Section, string Key, int iDef)
         {
-            StringBuilder strText = new StringBuilder(255);
             // Returns iDef when the key is missing; a value with no leading digits reads as 0.
-            int rc = GetPrivateProfileInt(Section, Key, iDef, strFilePath);
-            return rc;
+            return GetPrivateProfileInt(Section, Key, iDef, strFilePath);
         }
 
         public static void Write(string Section, string Key, string Value)

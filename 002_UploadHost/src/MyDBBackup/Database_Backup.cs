@@ -30,16 +30,13 @@ namespace MyDBBackup
                 var server = new Server(conn);
                 var backup = new Backup();
 
-                string strDatabase = name;
-                string backupFile = string.Empty;
-
                 // Example: name Sales, country TW at 14:05 gives Sales_2024-01-31-1405_For TW.bak.
                 // The path is used by the SQL Server instance, so it must be reachable from that
                 // server.
-                backupFile = Path.Combine(folder, strDatabase + "_" + DateTime.Now.ToString("yyyy-MM-dd-HHmm") + "_For " + country + ".bak");
+                string backupFile = Path.Combine(folder, name + "_" + DateTime.Now.ToString("yyyy-MM-dd-HHmm") + "_For " + country + ".bak");
 
                 backup.Action = BackupActionType.Database;
-                backup.Database = strDatabase;
+                backup.Database = name;
                 backup.Incremental = false;
                 backup.Devices.Add(new BackupDeviceItem(backupFile, DeviceType.File));
                 // Initialize overwrites an existing backup set in the file instead of appending to

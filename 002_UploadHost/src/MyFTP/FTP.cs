@@ -182,8 +182,6 @@ namespace MyFTP
                 fileResponse = (FtpWebResponse)fileRequest.GetResponse();
                 Stream fileStream = fileResponse.GetResponseStream();
 
-                long fileSize = fileResponse.ContentLength;
-
                 int bufferSize = 2048;
                 int readCount;
                 byte[] buffer = new byte[bufferSize];
@@ -225,9 +223,6 @@ namespace MyFTP
         public bool CheckPath(string strPath)
         {
             FtpWebRequest fileRequest;
-            string Dir = strPath;
-
-            Dir.LastIndexOf("/");
 
             try
             {
@@ -480,7 +475,6 @@ namespace MyFTP
         #region 取得檔案最後修改時間
         public long GetLastModified(string strFileName)
         {
-            StringBuilder result = new StringBuilder();
             FtpWebRequest ftpWebRequest;
             string strPort;
             long lastModified = 0;

@@ -139,8 +139,7 @@ namespace MyTransmission
                     lock (thisLock)
                     {
                         index = SocketList.FindIndex(
-                            new Predicate<Socket>(
-                                delegate(Socket s) { return s.RemoteEndPoint.Equals(clientSocket.RemoteEndPoint); }));
+                            delegate(Socket s) { return s.RemoteEndPoint.Equals(clientSocket.RemoteEndPoint); });
 
                         if (index < 0)
                         {
@@ -225,8 +224,7 @@ namespace MyTransmission
         {
             IFormatter formatter = new BinaryFormatter();
             formatter.Binder = new PacketBinder();
-            object obj = formatter.Deserialize(stream);
-            return obj;
+            return formatter.Deserialize(stream);
         }
 
         private sealed class PacketBinder : SerializationBinder

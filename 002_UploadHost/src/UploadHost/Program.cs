@@ -479,16 +479,12 @@ namespace UploadHost
                                         Console.WriteLine("Copying Binary");
                                         foreach (string path in Directory.GetFiles(content.Source, "*.exe"))
                                         {
-                                            string file = "";
-                                            string newPath = "";
-                                            file = Path.GetFileName(path);
-                                            newPath = Path.Combine(content.Dest, file);
+                                            string file = Path.GetFileName(path);
+                                            string newPath = Path.Combine(content.Dest, file);
                                             File.Copy(path, newPath, true);
                                             Log.AddMessage(string.Format("{0} Copied {1}", taskTemp.TaskName, newPath));
 
-                                            newPath = "";
-                                            string pdb = "";
-                                            pdb = Path.ChangeExtension(path, "pdb");
+                                            string pdb = Path.ChangeExtension(path, "pdb");
                                             newPath = Path.Combine(content.Dest, Path.GetFileName(pdb));
                                             if (File.Exists(pdb))
                                                 File.Copy(pdb, newPath, true);
@@ -746,7 +742,6 @@ namespace UploadHost
 
         private static StructUpload SetUploadThread(UploadTask task, StructUpload upload)
         {
-            StructUpload sus = upload;
             Content content = null;
             foreach (Guid id in task.ContentList)
             {
@@ -762,10 +757,10 @@ namespace UploadHost
                         tUpload.IsBackground = true;
                         tUpload.Name = content.Dest;
                         tUpload.Start(new object[] { task, content });
-                        sus.ThreadList.Add(tUpload);
+                        upload.ThreadList.Add(tUpload);
 
-                        if (sus.ThreadList.Count >= MaxUploadCount)
-                            return sus;
+                        if (upload.ThreadList.Count >= MaxUploadCount)
+                            return upload;
                     }
                 }
                 catch (Exception e)
@@ -774,7 +769,7 @@ namespace UploadHost
                 }
             }
 
-            return sus;
+            return upload;
         }
 
         private static void UploadThread(object data)

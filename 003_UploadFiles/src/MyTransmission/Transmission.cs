@@ -206,7 +206,7 @@ namespace MyTransmission
                         // Initial data and the server list are handled by BeginInvoke on pool
                         // threads, so the receive loop does not wait for them. The other packets
                         // run on the receive thread, in the order they arrive.
-                        SICB.BeginInvoke((object)obj, null, null);
+                        SICB.BeginInvoke(obj, null, null);
                         break;
                     case "MyPacket.ReturnServerList_Packet":
                         ReturnServerList_Packet rsl = (ReturnServerList_Packet)obj;
@@ -278,9 +278,7 @@ namespace MyTransmission
             // is refused throws SerializationException; the receive loop logs it and closes the
             // connection.
             format.Binder = new PacketBinder();
-            object obj = (object)format.Deserialize(stream);
-
-            return obj;
+            return format.Deserialize(stream);
         }
 
         /// <summary>
@@ -350,7 +348,7 @@ namespace MyTransmission
         public void RequestCurrentTasks()
         {
             RequestCurrentTasks_Packet rct = new RequestCurrentTasks_Packet();
-            byte[] bytesSend = new byte[8192];
+            byte[] bytesSend;
             try
             {
                 bytesSend = SerializeObject(rct);
@@ -370,7 +368,7 @@ namespace MyTransmission
         public void RequestSetting()
         {
             RequestSetting_Packet rs = new RequestSetting_Packet();
-            byte[] bytesSend = new byte[8192];
+            byte[] bytesSend;
             try
             {
                 // The server list is cleared before the request goes out, because the reply to it
@@ -404,7 +402,7 @@ namespace MyTransmission
 
         public void AddNewContent(ContentType type, string source, string dest)
         {
-            byte[] bytesSend = new byte[8192];
+            byte[] bytesSend;
 
             try
             {
@@ -477,7 +475,7 @@ namespace MyTransmission
 
         public void SendNewTask(string country, string folder)
         {
-            byte[] bytesSend = new byte[8192];
+            byte[] bytesSend;
             try
             {
                 // The resource node is sent before the task, and only when it has children. Either
@@ -492,7 +490,6 @@ namespace MyTransmission
                     return;
                 NewTask.Country = country;
                 NewTask.RemoteFolder = folder;
-                bytesSend = null;
                 bytesSend = SerializeObject(NewTask);
                 Send(socketClient, bytesSend);
                 NewTask = null;
@@ -503,7 +500,7 @@ namespace MyTransmission
 
         public void CheckUploadFolder(string folder)
         {
-            byte[] bytesSend = new byte[8192];
+            byte[] bytesSend;
             CheckUploadFolder_Packet cuf = new CheckUploadFolder_Packet();
             cuf.FolderPath = folder;
             try
