@@ -418,7 +418,7 @@ namespace MyFTP
                 content.CurrentSize = length;
                 content.TotalTime = time;
 
-                // Complete is set only when the bytes sent exactly equal the recorded total size.
+                // EM_FINISH is set only when the bytes sent exactly equal the recorded total size.
                 if (content.TotalSize == content.CurrentSize)
                 {
                     content.Status = ProgressStatus.EM_FINISH;

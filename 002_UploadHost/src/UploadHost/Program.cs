@@ -602,8 +602,7 @@ namespace UploadHost
                 UploadTask taskTemp = (UploadTask)data;
                 UpdateTaskCallBack taskCallBack = new UpdateTaskCallBack(UpdateTask);
                 UpdateContentCallBack contentCallBack = new UpdateContentCallBack(UpdateContent);
-                using (UserLogon user = new UserLogon
-                ())
+                using (UserLogon user = new UserLogon())
                 {
                     for (int i = 0; i < taskTemp.ContentList.Count; i++)
                     {
@@ -619,8 +618,7 @@ namespace UploadHost
                             content.Status = ProgressStatus.EM_COMPRESSING;
                             contentCallBack(content);
 
-                            Console.WriteLine(string.Format("Compressing {0}", content.Dest)
-                );
+                            Console.WriteLine(string.Format("Compressing {0}", content.Dest));
 
                             switch (content.Type)
                             {

@@ -564,7 +564,7 @@ namespace UploadFiles {
                 Transmission.NewTask = null;
                 foreach (ListViewItem lvItem in lvw_UploadList.Items) {
                     // Rows added by path carry the source string as their Tag, so Tag text equals
-                    // the source column; those are sent as BinaryTask. All other rows carry their
+                    // the source column; those are sent as EM_OTHER. All other rows carry their
                     // ContentType in Tag.
                     if (string.Equals(lvItem.Tag.ToString(), lvItem.SubItems[1].Text)) {
                         // If no handler is attached, invoking the null event throws. The catch
@@ -922,7 +922,7 @@ namespace UploadFiles {
                 try {
                     // Rows added by path hold their source in Tag and are skipped like Other rows.
                     ContentType type = lvItem.Tag is ContentType ? (ContentType)lvItem.Tag : ContentType.EM_OTHER;
-                    if (type == ContentType.EM_OTHER || type == ContentType.EM_FULLCLIENT || type == ContentType.EM_SLIMCLIENT || type == ContentType.EM_CLIENTPATCH || type == ContentType.EM_OTHER)
+                    if (type == ContentType.EM_OTHER || type == ContentType.EM_FULLCLIENT || type == ContentType.EM_SLIMCLIENT || type == ContentType.EM_CLIENTPATCH)
                         continue;
                     lvItem.SubItems[1].Text = GetTaskSource(type);
                     lvItem.SubItems[2].Text = GetUploadPath(type);
@@ -949,7 +949,7 @@ namespace UploadFiles {
         /// <summary>
         /// Keeps at most one row per ContentType; an existing row is updated in place. If the name,
         /// source or target comes out empty, nothing is added; types without a name, such as
-        /// BinaryTask, are never listed here.
+        /// EM_OTHER, are never listed here.
         /// </summary>
         private void AddListViewItem(ContentType type) {
             string itemName = GetTaskTypeName(type);
@@ -977,7 +977,7 @@ namespace UploadFiles {
             try {
                 newItem = new ListViewItem(new string[] { itemName, source, uploadLocation });
                 newItem.Tag = type;
-                if (newItem != null) lvw_UploadList.Items.Add(newItem);
+                lvw_UploadList.Items.Add(newItem);
 
                 if (lvw_UploadList.Items.Count > 0)
                     btn_Send.Enabled = true;
@@ -1012,7 +1012,7 @@ namespace UploadFiles {
             try {
                 newItem = new ListViewItem(new string[] { "Other", source, uploadLocation });
                 newItem.Tag = source;
-                if (newItem != null) lvw_UploadList.Items.Add(newItem);
+                lvw_UploadList.Items.Add(newItem);
                 
                 if (lvw_UploadList.Items.Count > 0)
                     btn_Send.Enabled = true;
