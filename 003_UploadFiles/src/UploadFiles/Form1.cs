@@ -361,13 +361,13 @@ namespace UploadFiles
 
                 switch (status)
                 {
-                    case ProgressStatus.EM_NOTUPLOAD:      str = ""; break;
-                    case ProgressStatus.EM_COPYING:      str = "複製中"; break;
-                    case ProgressStatus.EM_COPIED:       str = "複製完畢"; break;
-                    case ProgressStatus.EM_COMPRESSING:       str = "壓縮中"; break;
-                    case ProgressStatus.EM_COMPRESSED:        str = "壓縮完畢"; break;
-                    case ProgressStatus.EM_UPLOADING:    str = "上傳中"; break;
-                    case ProgressStatus.EM_FINISH:         str = "完成"; break;
+                    case ProgressStatus.EM_NOTUPLOAD:   str = ""; break;
+                    case ProgressStatus.EM_COPYING:     str = "複製中"; break;
+                    case ProgressStatus.EM_COPIED:      str = "複製完畢"; break;
+                    case ProgressStatus.EM_COMPRESSING: str = "壓縮中"; break;
+                    case ProgressStatus.EM_COMPRESSED:  str = "壓縮完畢"; break;
+                    case ProgressStatus.EM_UPLOADING:   str = "上傳中"; break;
+                    case ProgressStatus.EM_FINISH:      str = "完成"; break;
                     default:                            str = "嗯栽啦！"; break;
                 }
 
